@@ -1844,12 +1844,12 @@ public sealed class BookkeepingRepository
         var expensesWithoutVat = SumTransactions(TransactionType.Expense, year, null, "net_amount");
 
         return new YearOverview(
-            IncomeWithoutVat: incomeWithoutVat,
+            IncomeNet: incomeWithoutVat,
             IncomeVat: incomeVat,
-            Income: income,
-            ExpensesWithoutVat: expensesWithoutVat,
-            ExpensesVat: expensesVat,
-            Expenses: expenses);
+            IncomeGross: income,
+            ExpenseNet: expensesWithoutVat,
+            ExpenseVat: expensesVat,
+            ExpenseGross: expenses);
     }
 
     public IReadOnlyList<ProfitLossReportRow> GetProfitLossReport(int year)
