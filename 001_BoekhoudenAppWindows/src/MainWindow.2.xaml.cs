@@ -51,7 +51,7 @@ public partial class MainWindow : Window
     internal TextBlock SetupWizardNextText = new();
     internal DataGrid SetupGrid = new();
 
-    internal TextBlock IncomeFormTitle = new();
+    internal TextBlock IncomeFormTitle = new() { Text = "Nieuwe inkomst" };
     internal DatePicker IncomeInvoiceDate = new();
     internal DatePicker IncomePaymentDate = new();
     internal TextBox IncomeInvoiceNumber = new();
@@ -61,12 +61,12 @@ public partial class MainWindow : Window
     internal ComboBox IncomeVatRate = new();
     internal TextBox IncomeGross = new();
     internal TextBox IncomeStatement = new();
-    internal Button IncomeSaveButton = new();
+    internal Button IncomeSaveButton = new() { Content = "Toevoegen" };
     internal TextBlock IncomeResultText = new();
     internal TextBox IncomeSearch = new();
     internal DataGrid IncomeGrid = new();
 
-    internal TextBlock InvoiceFormTitle = new();
+    internal TextBlock InvoiceFormTitle = new() { Text = "Nieuwe factuur" };
     internal TextBox InvoiceNumber = new();
     internal DatePicker InvoiceDate = new();
     internal DatePicker InvoiceDueDate = new();
@@ -78,7 +78,7 @@ public partial class MainWindow : Window
     internal TextBox InvoiceNet = new();
     internal TextBox InvoiceVat = new();
     internal TextBox InvoiceGross = new();
-    internal Button InvoiceSaveButton = new();
+    internal Button InvoiceSaveButton = new() { Content = "Toevoegen" };
     internal TextBlock InvoiceResultText = new();
     internal TextBox InvoiceSearch = new();
     internal DataGrid InvoiceGrid = new();
@@ -96,21 +96,21 @@ public partial class MainWindow : Window
     internal DataGrid PaymentsGrid = new();
 
     internal TextBlock TimeSummaryText = new();
-    internal TextBlock TimeFormTitle = new();
+    internal TextBlock TimeFormTitle = new() { Text = "Nieuwe urenregel" };
     internal DatePicker TimeDate = new();
     internal TextBox TimeProject = new();
     internal ComboBox TimeRelation = new();
     internal TextBox TimeDescription = new();
     internal TextBox TimeHours = new();
     internal TextBox TimeHourlyRate = new();
-    internal CheckBox TimeIsBillable = new();
-    internal CheckBox TimeIsInvoiced = new();
-    internal Button TimeSaveButton = new();
+    internal CheckBox TimeIsBillable = new() { Content = "Factureerbaar" };
+    internal CheckBox TimeIsInvoiced = new() { Content = "Gefactureerd" };
+    internal Button TimeSaveButton = new() { Content = "Toevoegen" };
     internal TextBlock TimeResultText = new();
     internal TextBox TimeSearch = new();
     internal DataGrid TimeGrid = new();
 
-    internal TextBlock ExpenseFormTitle = new();
+    internal TextBlock ExpenseFormTitle = new() { Text = "Nieuwe uitgave" };
     internal DatePicker ExpenseInvoiceDate = new();
     internal DatePicker ExpensePaymentDate = new();
     internal TextBox ExpenseInvoiceNumber = new();
@@ -120,13 +120,13 @@ public partial class MainWindow : Window
     internal ComboBox ExpenseVatRate = new();
     internal TextBox ExpenseGross = new();
     internal TextBox ExpenseStatement = new();
-    internal Button ExpenseSaveButton = new();
+    internal Button ExpenseSaveButton = new() { Content = "Toevoegen" };
     internal TextBlock ExpenseResultText = new();
     internal TextBox ExpenseSearch = new();
     internal DataGrid ExpenseGrid = new();
 
     internal TextBlock BankBalanceText = new();
-    internal TextBlock BankFormTitle = new();
+    internal TextBlock BankFormTitle = new() { Text = "Nieuwe bankmutatie" };
     internal DatePicker BankDate = new();
     internal TextBox BankCode = new();
     internal TextBox BankCounterAccount = new();
@@ -135,7 +135,7 @@ public partial class MainWindow : Window
     internal TextBox BankIban = new();
     internal TextBox BankDebit = new();
     internal TextBox BankCredit = new();
-    internal Button BankSaveButton = new();
+    internal Button BankSaveButton = new() { Content = "Toevoegen" };
     internal TextBlock BankImportStatusText = new();
     internal TextBlock BankResultText = new();
     internal TextBox BankSearch = new();
@@ -148,7 +148,7 @@ public partial class MainWindow : Window
     /// </summary>
     internal TabItem DocumentsTab = new();
     internal TextBlock DocumentStorageText = new();
-    internal TextBlock DocumentFormTitle = new();
+    internal TextBlock DocumentFormTitle = new() { Text = "Nieuw document" };
     internal TextBlock DocumentStatusText = new();
     internal DatePicker DocumentDate = new();
     internal TextBox DocumentTitle = new();
@@ -156,7 +156,7 @@ public partial class MainWindow : Window
     internal TextBox DocumentLinkedId = new();
     internal TextBox DocumentFilePath = new();
     internal TextBox DocumentNotes = new();
-    internal Button DocumentSaveButton = new();
+    internal Button DocumentSaveButton = new() { Content = "Toevoegen" };
     internal TextBlock DocumentResultText = new();
     /// <summary>
     /// Its SelectionChanged has its own handler, separate from the shared SearchTextChanged used by
@@ -166,7 +166,7 @@ public partial class MainWindow : Window
     internal TextBox DocumentSearch = new();
     internal DataGrid DocumentGrid = new();
 
-    internal TextBlock DebtorFormTitle = new();
+    internal TextBlock DebtorFormTitle = new() { Text = "Nieuwe debiteur" };
     internal TextBox DebtorCompany = new();
     internal TextBox DebtorFirstName = new();
     internal TextBox DebtorLastName = new();
@@ -181,12 +181,12 @@ public partial class MainWindow : Window
     internal TextBox DebtorPaymentTermDays = new();
     internal TextBox DebtorDefaultVatRate = new();
     internal TextBox DebtorIban = new();
-    internal Button DebtorSaveButton = new();
+    internal Button DebtorSaveButton = new() { Content = "Toevoegen" };
     internal TextBlock DebtorResultText = new();
     internal TextBox DebtorSearch = new();
     internal DataGrid DebtorGrid = new();
 
-    internal TextBlock CreditorFormTitle = new();
+    internal TextBlock CreditorFormTitle = new() { Text = "Nieuwe crediteur" };
     internal TextBox CreditorCompany = new();
     internal TextBox CreditorFirstName = new();
     internal TextBox CreditorLastName = new();
@@ -201,7 +201,7 @@ public partial class MainWindow : Window
     internal TextBox CreditorPaymentTermDays = new();
     internal TextBox CreditorDefaultVatRate = new();
     internal TextBox CreditorIban = new();
-    internal Button CreditorSaveButton = new();
+    internal Button CreditorSaveButton = new() { Content = "Toevoegen" };
     internal TextBlock CreditorResultText = new();
     internal TextBox CreditorSearch = new();
     internal DataGrid CreditorGrid = new();
@@ -272,15 +272,15 @@ public partial class MainWindow : Window
     internal DataGrid JournalGrid = new();
 
     internal TextBlock LedgerUsageText = new();
-    internal TextBlock LedgerFormTitle = new();
+    internal TextBlock LedgerFormTitle = new() { Text = "Nieuwe grootboekrekening" };
     internal TextBox LedgerNumber = new();
     internal TextBox LedgerAccountType = new();
     internal TextBox LedgerName = new();
     internal TextBox LedgerVatCode = new();
     internal TextBox LedgerGblCode = new();
     internal TextBox LedgerSoleProprietorCode = new();
-    internal CheckBox LedgerIsActive = new();
-    internal Button LedgerSaveButton = new();
+    internal CheckBox LedgerIsActive = new() { Content = "Actief" };
+    internal Button LedgerSaveButton = new() { Content = "Toevoegen" };
     internal TextBlock LedgerResultText = new();
     internal TextBox LedgerSearch = new();
     internal DataGrid LedgerGrid = new();
@@ -308,10 +308,10 @@ public partial class MainWindow : Window
     internal TextBox BackupDocumentPath = new();
     internal TextBlock BackupLastText = new();
 
-    internal TextBlock SettingFormTitle = new();
+    internal TextBlock SettingFormTitle = new() { Text = "Nieuwe instelling" };
     internal TextBox SettingKey = new();
     internal TextBox SettingValue = new();
-    internal Button SettingSaveButton = new();
+    internal Button SettingSaveButton = new() { Content = "Toevoegen" };
     internal TextBlock SettingsResultText = new();
     internal TextBox SettingsSearch = new();
     internal DataGrid SettingsGrid = new();
@@ -319,22 +319,23 @@ public partial class MainWindow : Window
     /// <summary>
     /// Builds the whole window in code, so every field above must already hold its control; the
     /// inline initialisers guarantee that before this runs. The order of the AddSection calls fixes
-    /// the tab order: the dashboard is tab 0 and the settings tab is last, 23 tabs in all. The menu
-    /// gets 27 items: 17 navigation items, the refresh item at position 17, 8 more navigation
-    /// items, then About. Inserting a tab or menu item shifts every later position, so any code
+    /// the tab order: the dashboard is tab 0 and the settings tab is last, 24 tabs in all. The menu
+    /// gets 26 items: 17 navigation items, the refresh item at position 17, 7 more navigation
+    /// items, then About; navigation item n opens tab n. Inserting a tab or menu item shifts every later position, so any code
     /// that picks a tab or menu item by index must move with it. Many search boxes share
     /// SearchTextChanged and many buttons share DashboardNavigate_Click or Refresh_Click, so those
     /// handlers can only tell their sources apart through the sender.
     /// </summary>
     public void InitializeComponent()
     {
+        Title = "BoekhoudenApp";
         var menu = new Menu();
         for (var index = 0; index < 17; index++)
-            menu.Items.Add(NavigationItem(MenuNavigate_Click));
-        menu.Items.Add(NavigationItem(Refresh_Click));
-        for (var index = 0; index < 8; index++)
-            menu.Items.Add(NavigationItem(MenuNavigate_Click));
-        menu.Items.Add(NavigationItem(About_Click));
+            menu.Items.Add(NavigationItem(MenuNavigate_Click, TabHeaders[index]));
+        menu.Items.Add(NavigationItem(Refresh_Click, "Vernieuwen"));
+        for (var index = 17; index < 24; index++)
+            menu.Items.Add(NavigationItem(MenuNavigate_Click, TabHeaders[index]));
+        menu.Items.Add(NavigationItem(About_Click, "Over"));
 
         SetupGrid.MouseDoubleClick += SetupGrid_MouseDoubleClick;
 
@@ -395,144 +396,178 @@ public partial class MainWindow : Window
         AddSection(new TabItem(),
             DashboardTodayText, ResultText, OutstandingInvoicesText, VatPayableText, IncomeNetText, ExpenseNetText,
             ReminderInvoicesText, DashboardVatGrid, DashboardBackupText, DashboardLastLogText,
-            ActionButton(DashboardNavigate_Click), ActionButton(DashboardNavigate_Click), ActionButton(DashboardNavigate_Click),
-            DashboardNextActionText, DashboardControlActionsText, ActionButton(DashboardNavigate_Click),
-            DashboardPaymentActionsText, ActionButton(DashboardNavigate_Click),
-            DashboardOpenBankText, ActionButton(DashboardNavigate_Click),
-            DashboardClosingActionsText, ActionButton(DashboardNavigate_Click),
-            DashboardMissingReceiptsText, ActionButton(DashboardNavigate_Click));
+            ActionButton(DashboardNavigate_Click, "BTW openen", "BTW"), ActionButton(DashboardNavigate_Click, "Back-up openen", "Back-up"),
+            ActionButton(DashboardNavigate_Click, "Logboek openen", "Logboek"),
+            DashboardNextActionText, DashboardControlActionsText, ActionButton(DashboardNavigate_Click, "Controle openen", "Controle"),
+            DashboardPaymentActionsText, ActionButton(DashboardNavigate_Click, "Betalingen openen", "Betalingen"),
+            DashboardOpenBankText, ActionButton(DashboardNavigate_Click, "Bankmutaties openen", "Bankmutaties"),
+            DashboardClosingActionsText, ActionButton(DashboardNavigate_Click, "Afsluitcontrole openen", "Afsluitcontrole"),
+            DashboardMissingReceiptsText, ActionButton(DashboardNavigate_Click, "Uitgaven openen", "Uitgaven"));
 
         AddSection(new TabItem(),
-            SetupSummaryText, ActionButton(Refresh_Click), SetupIntroText, SetupWizardProgressText, SetupWizardNextText,
-            ActionButton(SetupNextStep_Click), ActionButton(DashboardNavigate_Click), ActionButton(DashboardNavigate_Click),
-            ActionButton(SetupFirstInvoice_Click), ActionButton(SetupBankImport_Click), ActionButton(SetupFirstReceipt_Click),
-            ActionButton(DashboardNavigate_Click), ActionButton(DashboardNavigate_Click), ActionButton(DashboardNavigate_Click),
+            SetupSummaryText, ActionButton(Refresh_Click, "Vernieuwen"), SetupIntroText, SetupWizardProgressText, SetupWizardNextText,
+            ActionButton(SetupNextStep_Click, "Volgende stap"), ActionButton(DashboardNavigate_Click, "Bedrijfsgegevens invullen", "Instellingen"),
+            ActionButton(DashboardNavigate_Click, "Eerste klant toevoegen", "Debiteuren"),
+            ActionButton(SetupFirstInvoice_Click, "Eerste factuur maken"), ActionButton(SetupBankImport_Click, "Bankafschrift importeren"),
+            ActionButton(SetupFirstReceipt_Click, "Eerste bon toevoegen"),
+            ActionButton(DashboardNavigate_Click, "BTW-regime kiezen", "BTW"), ActionButton(DashboardNavigate_Click, "Back-up maken", "Back-up"),
+            ActionButton(DashboardNavigate_Click, "Naar het dashboard", "Dashboard"),
             SetupGrid);
 
         AddSection(new TabItem(),
-            IncomeFormTitle, IncomeInvoiceDate, IncomePaymentDate, IncomeInvoiceNumber, IncomeRelation, IncomeDescription,
-            IncomeLedger, IncomeVatRate, IncomeGross, IncomeStatement, IncomeSaveButton,
-            ActionButton(NewIncome_Click), ActionButton(DeleteIncome_Click),
-            IncomeResultText, IncomeSearch, IncomeGrid);
+            IncomeFormTitle, Caption("Factuurdatum"), IncomeInvoiceDate, Caption("Betaaldatum"), IncomePaymentDate,
+            Caption("Factuurnummer"), IncomeInvoiceNumber, Caption("Klant"), IncomeRelation, Caption("Omschrijving"), IncomeDescription,
+            Caption("Grootboekrekening"), IncomeLedger, Caption("BTW-tarief"), IncomeVatRate, Caption("Bedrag incl. BTW"), IncomeGross,
+            Caption("Bankafschriftnummer"), IncomeStatement, IncomeSaveButton,
+            ActionButton(NewIncome_Click, "Nieuw"), ActionButton(DeleteIncome_Click, "Verwijderen"),
+            IncomeResultText, Caption("Zoeken"), IncomeSearch, IncomeGrid);
 
         AddSection(new TabItem(),
-            InvoiceFormTitle, InvoiceNumber, InvoiceDate, InvoiceDueDate, InvoicePaidDate, InvoiceRelation, InvoiceDescription,
-            InvoiceStatus, InvoiceVatRate, InvoiceNet, InvoiceVat, InvoiceGross, InvoiceSaveButton,
-            ActionButton(NewInvoice_Click), ActionButton(DuplicateInvoice_Click), ActionButton(CreateCreditInvoice_Click),
-            ActionButton(ExportInvoicePdf_Click), ActionButton(ExportInvoiceUbl_Click), ActionButton(MarkInvoiceSent_Click),
-            ActionButton(MarkInvoiceReminded_Click), ActionButton(MarkInvoicePaid_Click), ActionButton(LinkInvoiceDocument_Click),
-            ActionButton(DeleteInvoice_Click),
-            InvoiceResultText, InvoiceSearch, InvoiceGrid,
-            ActionButton(AddInvoiceLine_Click), ActionButton(DeleteInvoiceLine_Click), InvoiceLineGrid);
+            InvoiceFormTitle, Caption("Factuurnummer"), InvoiceNumber, Caption("Factuurdatum"), InvoiceDate,
+            Caption("Vervaldatum"), InvoiceDueDate, Caption("Betaaldatum"), InvoicePaidDate, Caption("Klant"), InvoiceRelation,
+            Caption("Omschrijving"), InvoiceDescription, Caption("Status"), InvoiceStatus, Caption("BTW-tarief"), InvoiceVatRate,
+            Caption("Bedrag excl. BTW"), InvoiceNet, Caption("BTW"), InvoiceVat, Caption("Bedrag incl. BTW"), InvoiceGross, InvoiceSaveButton,
+            ActionButton(NewInvoice_Click, "Nieuw"), ActionButton(DuplicateInvoice_Click, "Dupliceren"),
+            ActionButton(CreateCreditInvoice_Click, "Creditfactuur maken"),
+            ActionButton(ExportInvoicePdf_Click, "PDF exporteren"), ActionButton(ExportInvoiceUbl_Click, "UBL exporteren"),
+            ActionButton(MarkInvoiceSent_Click, "Markeren als verzonden"),
+            ActionButton(MarkInvoiceReminded_Click, "Markeren als herinnerd"), ActionButton(MarkInvoicePaid_Click, "Markeren als betaald"),
+            ActionButton(LinkInvoiceDocument_Click, "Document koppelen"),
+            ActionButton(DeleteInvoice_Click, "Verwijderen"),
+            InvoiceResultText, Caption("Zoeken"), InvoiceSearch, InvoiceGrid,
+            ActionButton(AddInvoiceLine_Click, "Regel toevoegen"), ActionButton(DeleteInvoiceLine_Click, "Regel verwijderen"), InvoiceLineGrid);
 
         AddSection(new TabItem(),
             PaymentsStatusText, PaymentsReceivableText, PaymentsOverdueText, PaymentsPayableText, PaymentsOpenBankText,
-            ActionButton(OpenPaymentSource_Click), ActionButton(MarkPaymentInvoicePaid_Click),
-            ActionButton(MarkPaymentInvoiceReminded_Click), ActionButton(MarkPaymentExpensePaid_Click),
-            ActionButton(MarkPaymentBankProcessed_Click),
+            ActionButton(OpenPaymentSource_Click, "Bron openen"), ActionButton(MarkPaymentInvoicePaid_Click, "Factuur betaald"),
+            ActionButton(MarkPaymentInvoiceReminded_Click, "Factuur herinnerd"), ActionButton(MarkPaymentExpensePaid_Click, "Uitgave betaald"),
+            ActionButton(MarkPaymentBankProcessed_Click, "Bankmutatie verwerkt"),
             PaymentsGrid);
 
         AddSection(new TabItem(),
-            TimeSummaryText, TimeFormTitle, TimeDate, TimeProject, TimeRelation, TimeDescription, TimeHours, TimeHourlyRate,
+            TimeSummaryText, TimeFormTitle, Caption("Datum"), TimeDate, Caption("Project"), TimeProject, Caption("Klant"), TimeRelation,
+            Caption("Omschrijving"), TimeDescription, Caption("Uren"), TimeHours, Caption("Uurtarief"), TimeHourlyRate,
             TimeIsBillable, TimeIsInvoiced, TimeSaveButton,
-            ActionButton(NewTimeEntry_Click), ActionButton(CreateInvoiceFromTime_Click), ActionButton(DeleteTimeEntry_Click),
-            TimeResultText, TimeSearch, TimeGrid);
+            ActionButton(NewTimeEntry_Click, "Nieuw"), ActionButton(CreateInvoiceFromTime_Click, "Factuur maken van open uren"),
+            ActionButton(DeleteTimeEntry_Click, "Verwijderen"),
+            TimeResultText, Caption("Zoeken"), TimeSearch, TimeGrid);
 
         AddSection(new TabItem(),
-            ExpenseFormTitle, ExpenseInvoiceDate, ExpensePaymentDate, ExpenseInvoiceNumber, ExpenseRelation, ExpenseDescription,
-            ExpenseLedger, ExpenseVatRate, ExpenseGross, ExpenseStatement, ExpenseSaveButton,
-            ActionButton(NewExpense_Click), ActionButton(LinkExpenseDocument_Click), ActionButton(DeleteExpense_Click),
-            ExpenseResultText, ExpenseSearch, ExpenseGrid);
+            ExpenseFormTitle, Caption("Factuurdatum"), ExpenseInvoiceDate, Caption("Betaaldatum"), ExpensePaymentDate,
+            Caption("Bonnummer"), ExpenseInvoiceNumber, Caption("Leverancier"), ExpenseRelation, Caption("Omschrijving"), ExpenseDescription,
+            Caption("Grootboekrekening"), ExpenseLedger, Caption("BTW-tarief"), ExpenseVatRate, Caption("Bedrag incl. BTW"), ExpenseGross,
+            Caption("Bankafschriftnummer"), ExpenseStatement, ExpenseSaveButton,
+            ActionButton(NewExpense_Click, "Nieuw"), ActionButton(LinkExpenseDocument_Click, "Bon koppelen"),
+            ActionButton(DeleteExpense_Click, "Verwijderen"),
+            ExpenseResultText, Caption("Zoeken"), ExpenseSearch, ExpenseGrid);
 
         AddSection(new TabItem(),
-            BankBalanceText, BankFormTitle, BankDate, BankCode, BankCounterAccount, BankName, BankDescription, BankIban,
-            BankDebit, BankCredit, BankSaveButton,
-            ActionButton(NewBank_Click), ActionButton(DeleteBank_Click), ActionButton(ImportBankCsv_Click),
-            ActionButton(AutoMatchBank_Click), ActionButton(MarkBankProcessed_Click), ActionButton(SuggestBankMatch_Click),
-            ActionButton(LinkBankMatch_Click), ActionButton(OpenBankLink_Click), ActionButton(ClearBankLink_Click),
-            ActionButton(LinkBankDocument_Click),
-            BankImportStatusText, BankResultText, BankSearch, BankGrid, BankSuggestionGrid);
+            BankBalanceText, BankFormTitle, Caption("Datum"), BankDate, Caption("Code"), BankCode, Caption("Tegenrekening"), BankCounterAccount,
+            Caption("Naam"), BankName, Caption("Omschrijving"), BankDescription, Caption("Rekening"), BankIban,
+            Caption("Af (debet)"), BankDebit, Caption("Bij (credit)"), BankCredit, BankSaveButton,
+            ActionButton(NewBank_Click, "Nieuw"), ActionButton(DeleteBank_Click, "Verwijderen"), ActionButton(ImportBankCsv_Click, "CSV importeren"),
+            ActionButton(AutoMatchBank_Click, "Automatisch koppelen"), ActionButton(MarkBankProcessed_Click, "Markeren als verwerkt"),
+            ActionButton(SuggestBankMatch_Click, "Koppeling voorstellen"),
+            ActionButton(LinkBankMatch_Click, "Voorstel koppelen"), ActionButton(OpenBankLink_Click, "Koppeling openen"),
+            ActionButton(ClearBankLink_Click, "Koppeling wissen"),
+            ActionButton(LinkBankDocument_Click, "Document koppelen"),
+            BankImportStatusText, BankResultText, Caption("Zoeken"), BankSearch, BankGrid, Caption("Voorstellen"), BankSuggestionGrid);
 
         AddSection(DocumentsTab,
-            DocumentStorageText, DocumentFormTitle, DocumentStatusText, DocumentDate, DocumentTitle, DocumentLinkedType,
-            DocumentLinkedId, DocumentFilePath, DocumentNotes, DocumentSaveButton,
-            ActionButton(NewDocument_Click), ActionButton(CheckDocument_Click), ActionButton(ChooseDocumentFile_Click),
-            ActionButton(OpenDocument_Click), ActionButton(OpenDocumentLink_Click), ActionButton(DeleteDocument_Click),
-            DocumentResultText, DocumentFilter, DocumentSearch, DocumentGrid);
+            DocumentStorageText, DocumentFormTitle, DocumentStatusText, Caption("Datum"), DocumentDate, Caption("Titel"), DocumentTitle,
+            Caption("Gekoppeld aan"), DocumentLinkedType, Caption("Gekoppeld nummer (id)"), DocumentLinkedId,
+            Caption("Bestand"), DocumentFilePath, Caption("Notities"), DocumentNotes, DocumentSaveButton,
+            ActionButton(NewDocument_Click, "Nieuw"), ActionButton(CheckDocument_Click, "Bestand controleren"),
+            ActionButton(ChooseDocumentFile_Click, "Bestand kiezen"),
+            ActionButton(OpenDocument_Click, "Bestand openen"), ActionButton(OpenDocumentLink_Click, "Koppeling openen"),
+            ActionButton(DeleteDocument_Click, "Verwijderen"),
+            DocumentResultText, Caption("Filter"), DocumentFilter, Caption("Zoeken"), DocumentSearch, DocumentGrid);
 
         AddSection(new TabItem(),
-            DebtorFormTitle, DebtorCompany, DebtorFirstName, DebtorLastName, DebtorAddress, DebtorPostalCode, DebtorCity,
-            DebtorCountry, DebtorPhone, DebtorEmail, DebtorVatNumber, DebtorChamberOfCommerce, DebtorPaymentTermDays,
-            DebtorDefaultVatRate, DebtorIban, DebtorSaveButton,
-            ActionButton(NewDebtor_Click), ActionButton(DeleteDebtor_Click),
-            DebtorResultText, DebtorSearch, DebtorGrid);
+            DebtorFormTitle, Caption("Bedrijfsnaam"), DebtorCompany, Caption("Voornaam"), DebtorFirstName, Caption("Achternaam"), DebtorLastName,
+            Caption("Adres"), DebtorAddress, Caption("Postcode"), DebtorPostalCode, Caption("Plaats"), DebtorCity,
+            Caption("Land"), DebtorCountry, Caption("Telefoon"), DebtorPhone, Caption("E-mail"), DebtorEmail,
+            Caption("BTW-nummer"), DebtorVatNumber, Caption("KvK-nummer"), DebtorChamberOfCommerce,
+            Caption("Betaaltermijn (dagen)"), DebtorPaymentTermDays,
+            Caption("Standaard BTW-tarief"), DebtorDefaultVatRate, Caption("IBAN"), DebtorIban, DebtorSaveButton,
+            ActionButton(NewDebtor_Click, "Nieuw"), ActionButton(DeleteDebtor_Click, "Verwijderen"),
+            DebtorResultText, Caption("Zoeken"), DebtorSearch, DebtorGrid);
 
         AddSection(new TabItem(),
-            CreditorFormTitle, CreditorCompany, CreditorFirstName, CreditorLastName, CreditorAddress, CreditorPostalCode,
-            CreditorCity, CreditorCountry, CreditorPhone, CreditorEmail, CreditorVatNumber, CreditorChamberOfCommerce,
-            CreditorPaymentTermDays, CreditorDefaultVatRate, CreditorIban, CreditorSaveButton,
-            ActionButton(NewCreditor_Click), ActionButton(DeleteCreditor_Click),
-            CreditorResultText, CreditorSearch, CreditorGrid);
+            CreditorFormTitle, Caption("Bedrijfsnaam"), CreditorCompany, Caption("Voornaam"), CreditorFirstName,
+            Caption("Achternaam"), CreditorLastName, Caption("Adres"), CreditorAddress, Caption("Postcode"), CreditorPostalCode,
+            Caption("Plaats"), CreditorCity, Caption("Land"), CreditorCountry, Caption("Telefoon"), CreditorPhone,
+            Caption("E-mail"), CreditorEmail, Caption("BTW-nummer"), CreditorVatNumber, Caption("KvK-nummer"), CreditorChamberOfCommerce,
+            Caption("Betaaltermijn (dagen)"), CreditorPaymentTermDays,
+            Caption("Standaard BTW-tarief"), CreditorDefaultVatRate, Caption("IBAN"), CreditorIban, CreditorSaveButton,
+            ActionButton(NewCreditor_Click, "Nieuw"), ActionButton(DeleteCreditor_Click, "Verwijderen"),
+            CreditorResultText, Caption("Zoeken"), CreditorSearch, CreditorGrid);
 
         AddSection(new TabItem(),
-            VatSummaryText, ActionButton(SaveVatRegime_Click), ActionButton(Refresh_Click),
-            ActionButton(ExportVatPdf_Click), ActionButton(ExportVatCsv_Click),
-            VatYear, VatQuarter, VatRegime, VatRubric1aText, VatRubric1bText, VatRubric5bText, VatRubric5eText,
+            VatSummaryText, ActionButton(SaveVatRegime_Click, "BTW-regime opslaan"), ActionButton(Refresh_Click, "Vernieuwen"),
+            ActionButton(ExportVatPdf_Click, "PDF exporteren"), ActionButton(ExportVatCsv_Click, "CSV exporteren"),
+            Caption("Jaar"), VatYear, Caption("Kwartaal"), VatQuarter, Caption("BTW-regime"), VatRegime,
+            VatRubric1aText, VatRubric1bText, VatRubric5bText, VatRubric5eText,
             VatGrid, VatDetailGrid, VatChecksGrid);
 
         AddSection(new TabItem(),
-            ControlSummaryText, ActionButton(Refresh_Click), ActionButton(OpenControlAction_Click),
-            ActionButton(RunControlAction_Click), ControlYear, ControlQuarter, ControlGrid);
+            ControlSummaryText, ActionButton(Refresh_Click, "Vernieuwen"), ActionButton(OpenControlAction_Click, "Openen"),
+            ActionButton(RunControlAction_Click, "Actie uitvoeren"), Caption("Jaar"), ControlYear, Caption("Kwartaal"), ControlQuarter, ControlGrid);
 
         AddSection(new TabItem(),
-            CleanupSummaryText, ActionButton(Refresh_Click), ActionButton(OpenCleanupAction_Click),
-            ActionButton(RunCleanupAction_Click), CleanupGrid);
+            CleanupSummaryText, ActionButton(Refresh_Click, "Vernieuwen"), ActionButton(OpenCleanupAction_Click, "Openen"),
+            ActionButton(RunCleanupAction_Click, "Opschonen"), CleanupGrid);
 
         AddSection(new TabItem(),
-            ClosingSummaryText, ActionButton(Refresh_Click), ClosingYear, ClosingPeriod, ClosingGrid);
+            ClosingSummaryText, ActionButton(Refresh_Click, "Vernieuwen"), Caption("Jaar"), ClosingYear, Caption("Periode"), ClosingPeriod,
+            ClosingGrid);
 
         AddSection(new TabItem(),
-            AuditLogSummaryText, ActionButton(ExportAuditLogCsv_Click), ActionButton(Refresh_Click),
-            AuditLogResultText, AuditLogSearch, AuditLogGrid);
+            AuditLogSummaryText, ActionButton(ExportAuditLogCsv_Click, "CSV exporteren"), ActionButton(Refresh_Click, "Vernieuwen"),
+            AuditLogResultText, Caption("Zoeken"), AuditLogSearch, AuditLogGrid);
 
         AddSection(new TabItem(),
-            ReportSummaryText, ActionButton(Refresh_Click), ActionButton(ExportReportsPdf_Click),
-            ActionButton(ExportReportsCsv_Click), ReportYear, ReportResultText, ReportRevenueText, ReportCostsText,
-            ReportOpenDebtorsText, ProfitLossGrid, BalanceReportGrid, DebtorAgingGrid);
+            ReportSummaryText, ActionButton(Refresh_Click, "Vernieuwen"), ActionButton(ExportReportsPdf_Click, "PDF exporteren"),
+            ActionButton(ExportReportsCsv_Click, "CSV exporteren"), Caption("Jaar"), ReportYear, ReportResultText, ReportRevenueText,
+            ReportCostsText, ReportOpenDebtorsText, ProfitLossGrid, BalanceReportGrid, DebtorAgingGrid);
 
         AddSection(new TabItem(),
-            ExportPackageStatusText, ActionButton(CreateExportPackage_Click), ExportYear, ExportPeriod, ExportPackageInfoText);
+            ExportPackageStatusText, ActionButton(CreateExportPackage_Click, "Exportpakket maken"), Caption("Jaar"), ExportYear,
+            Caption("Periode"), ExportPeriod, ExportPackageInfoText);
 
         AddSection(new TabItem(),
-            ActionButton(Refresh_Click), YearOverviewYear, YearIncomeNet, YearIncomeVat, YearIncomeGross,
+            ActionButton(Refresh_Click, "Vernieuwen"), Caption("Jaar"), YearOverviewYear, YearIncomeNet, YearIncomeVat, YearIncomeGross,
             YearExpenseNet, YearExpenseVat, YearExpenseGross, YearResultNet, YearVatPayable);
 
         AddSection(new TabItem(),
-            JournalStatusText, ActionButton(Refresh_Click), ActionButton(RebuildJournal_Click),
-            JournalYear, JournalResultText, JournalSearch, JournalGrid);
+            JournalStatusText, ActionButton(Refresh_Click, "Vernieuwen"), ActionButton(RebuildJournal_Click, "Journaal opnieuw opbouwen"),
+            Caption("Jaar"), JournalYear, JournalResultText, Caption("Zoeken"), JournalSearch, JournalGrid);
 
         AddSection(new TabItem(),
-            LedgerUsageText, LedgerFormTitle, LedgerNumber, LedgerAccountType, LedgerName, LedgerVatCode, LedgerGblCode,
-            LedgerSoleProprietorCode, LedgerIsActive, LedgerSaveButton,
-            ActionButton(NewLedger_Click), ActionButton(DeleteLedger_Click),
-            LedgerResultText, LedgerSearch, LedgerGrid);
+            LedgerUsageText, LedgerFormTitle, Caption("Nummer"), LedgerNumber, Caption("Soort"), LedgerAccountType, Caption("Naam"), LedgerName,
+            Caption("BTW-code"), LedgerVatCode, Caption("GBL-code"), LedgerGblCode, Caption("Code eenmanszaak"), LedgerSoleProprietorCode,
+            LedgerIsActive, LedgerSaveButton,
+            ActionButton(NewLedger_Click, "Nieuw"), ActionButton(DeleteLedger_Click, "Verwijderen of inactief maken"),
+            LedgerResultText, Caption("Zoeken"), LedgerSearch, LedgerGrid);
 
         AddSection(new TabItem(),
-            FiscalYearStatusText, ActionButton(CloseFiscalYear_Click), ActionButton(ReopenFiscalYear_Click),
-            FiscalYear, OpeningBalanceLedger, OpeningBalanceAmount,
-            ActionButton(SaveOpeningBalance_Click), ActionButton(DeleteOpeningBalance_Click),
-            PrivateTransactionDate, PrivateTransactionAmount, PrivateTransactionDescription,
-            ActionButton(AddPrivateWithdrawal_Click), ActionButton(AddPrivateDeposit_Click),
+            FiscalYearStatusText, ActionButton(CloseFiscalYear_Click, "Boekjaar afsluiten"),
+            ActionButton(ReopenFiscalYear_Click, "Boekjaar heropenen"),
+            Caption("Boekjaar"), FiscalYear, Caption("Grootboekrekening"), OpeningBalanceLedger, Caption("Beginbalans"), OpeningBalanceAmount,
+            ActionButton(SaveOpeningBalance_Click, "Beginbalans opslaan"), ActionButton(DeleteOpeningBalance_Click, "Beginbalans verwijderen"),
+            Caption("Datum privé-boeking"), PrivateTransactionDate, Caption("Bedrag"), PrivateTransactionAmount,
+            Caption("Omschrijving"), PrivateTransactionDescription,
+            ActionButton(AddPrivateWithdrawal_Click, "Privé-opname boeken"), ActionButton(AddPrivateDeposit_Click, "Privé-storting boeken"),
             OpeningBalanceResultText, OpeningBalanceGrid);
 
         AddSection(new TabItem(),
-            BackupStatusText, BackupDatabasePath, BackupDocumentPath, BackupLastText,
-            ActionButton(CreateBackup_Click), ActionButton(RestoreBackup_Click));
+            BackupStatusText, Caption("Database"), BackupDatabasePath, Caption("Documentmap"), BackupDocumentPath, BackupLastText,
+            ActionButton(CreateBackup_Click, "Back-up maken"), ActionButton(RestoreBackup_Click, "Back-up terugzetten"));
 
         AddSection(new TabItem(),
-            SettingFormTitle, SettingKey, SettingValue, SettingSaveButton,
-            ActionButton(NewSetting_Click), ActionButton(DeleteSetting_Click),
-            SettingsResultText, SettingsSearch, SettingsGrid);
+            SettingFormTitle, Caption("Naam"), SettingKey, Caption("Waarde"), SettingValue, SettingSaveButton,
+            ActionButton(NewSetting_Click, "Nieuw"), ActionButton(DeleteSetting_Click, "Verwijderen"),
+            SettingsResultText, Caption("Zoeken"), SettingsSearch, SettingsGrid);
 
         MainContentScroll.Content = MainTabs;
 
@@ -546,6 +581,21 @@ public partial class MainWindow : Window
     }
 
     /// <summary>
+    /// The tab headers in tab order; the code selects tabs by these names.
+    /// </summary>
+    private static readonly string[] TabHeaders =
+    [
+        "Dashboard", "Eerste stappen", "Inkomsten", "Facturen", "Betalingen", "Uren", "Uitgaven", "Bankmutaties",
+        "Documenten", "Debiteuren", "Crediteuren", "BTW", "Controle", "Opschonen", "Afsluitcontrole", "Logboek",
+        "Rapportages", "Exportpakket", "Jaaroverzicht", "Journaal", "Grootboek", "Jaarafsluiting", "Back-up", "Instellingen"
+    ];
+
+    /// <summary>
+    /// The caption shown above an input.
+    /// </summary>
+    private static TextBlock Caption(string text) => new() { Text = text };
+
+    /// <summary>
     /// Puts the children in one vertical StackPanel, in argument order, and appends the tab to
     /// MainTabs. A WPF element can have only one logical parent, so passing a control that is
     /// already in another section throws InvalidOperationException. That is why each call to
@@ -553,6 +603,7 @@ public partial class MainWindow : Window
     /// </summary>
     private void AddSection(TabItem tab, params UIElement[] children)
     {
+        tab.Header = TabHeaders[MainTabs.Items.Count];
         var panel = new StackPanel();
         foreach (var child in children)
             panel.Children.Add(child);
@@ -566,12 +617,13 @@ public partial class MainWindow : Window
     }
 
     /// <summary>
-    /// Returns a new button with only its Click handler attached. Several buttons may share one
-    /// handler; the handler has to use the sender to tell which button was pressed.
+    /// Returns a new button with its caption and Click handler attached. Several buttons may share
+    /// one handler; the handler has to use the sender to tell which button was pressed, e.g. the
+    /// tab header that DashboardNavigate_Click reads from the tag.
     /// </summary>
-    private static Button ActionButton(RoutedEventHandler handler)
+    private static Button ActionButton(RoutedEventHandler handler, string caption, string? tag = null)
     {
-        var button = new Button();
+        var button = new Button { Content = caption, Tag = tag };
         // The handler is attached once per button, so each click runs it exactly once.
         button.Click += handler;
         return button;
@@ -581,9 +633,9 @@ public partial class MainWindow : Window
     /// Same pattern as ActionButton, for the top menu. The item's position in the menu is set only
     /// by the order of the Add calls.
     /// </summary>
-    private static MenuItem NavigationItem(RoutedEventHandler handler)
+    private static MenuItem NavigationItem(RoutedEventHandler handler, string header)
     {
-        var item = new MenuItem();
+        var item = new MenuItem { Header = header };
         item.Click += handler;
         return item;
     }

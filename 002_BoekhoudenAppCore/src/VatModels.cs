@@ -1,6 +1,17 @@
 namespace BoekhoudenApp.Core;
 
-public sealed record VatSplit(decimal NetAmount, decimal VatAmount, decimal GrossAmount);
+public sealed record VatSplit(decimal NetAmount, decimal VatAmount, decimal GrossAmount)
+{
+    /// <summary>
+    /// Splits an amount including VAT: the VAT is rounded to cents and the net amount is the rest,
+    /// so 121 at 21% gives 100 net and 21 VAT.
+    /// </summary>
+    public static VatSplit FromGross(decimal grossAmount, decimal vatRate)
+    {
+        var vatAmount = Money.Round(grossAmount * vatRate / (100m + vatRate));
+        return new VatSplit(grossAmount - vatAmount, vatAmount, grossAmount);
+    }
+}
 
 public sealed record VatReturn(
     int Year,
