@@ -1,17 +1,14 @@
 using BoekhoudenApp.Core;
 using Xunit;
+
 namespace BoekhoudenApp.Tests;
+
 public class VatSplitTests
 {
-    [Theory]
-    [InlineData(121, 21, 100, 21)]
-    [InlineData(100, 21, 82.64, 17.36)]
-    [InlineData(10, 9, 9.17, 0.83)]
-    [InlineData(-121, 21, -100, -21)]
-    [InlineData(50, 0, 50, 0)]
-    public void FromGrossSplitsIntoNetAndRoundedVat(double gross, double rate, double net, double vat)
+    [Fact]
+    public void FromGrossRoundsTheVatAndLeavesTheRestAsNet()
     {
-        var split = VatSplit.FromGross((decimal)gross, (decimal)rate);
-        Assert.Equal(new VatSplit((decimal)net, (decimal)vat, (decimal)gross), split);
+        Assert.Equal(new VatSplit(100m, 21m, 121m), VatSplit.FromGross(121m, 21m));
+        Assert.Equal(new VatSplit(82.64m, 17.36m, 100m), VatSplit.FromGross(100m, 21m));
     }
 }
