@@ -67,33 +67,13 @@ public partial class MainWindow
     }
 
     /// <summary>
-    /// Opens the tab of the selected payment row's record and selects it; the search box is cleared
-    /// first so it cannot hide the row.
+    /// Opens the tab of the selected payment row's record and selects it.
     /// </summary>
     private void OpenSelectedPaymentSource()
     {
-        if (PaymentsGrid.SelectedItem is not PaymentRow row)
+        if (PaymentsGrid.SelectedItem is PaymentRow row)
         {
-            return;
-        }
-
-        switch (row.TargetType)
-        {
-            case "Factuur":
-                InvoiceSearch.Text = string.Empty;
-                SelectTabByHeader("Facturen");
-                SelectGridRow(InvoiceGrid, (InvoiceRow item) => item.Id == row.TargetId);
-                break;
-            case "Uitgave":
-                ExpenseSearch.Text = string.Empty;
-                SelectTabByHeader("Uitgaven");
-                SelectGridRow(ExpenseGrid, (TransactionRow item) => item.Id == row.TargetId);
-                break;
-            case "Bankmutatie":
-                BankSearch.Text = string.Empty;
-                SelectTabByHeader("Bankmutaties");
-                SelectGridRow(BankGrid, (BankRow item) => item.Id == row.TargetId);
-                break;
+            OpenLinkedRecord(row.TargetType, row.TargetId);
         }
     }
 
