@@ -179,7 +179,7 @@ public partial class MainWindow
     /// <summary>
     /// The event fires before the edit reaches the row, so the totals are read once it is committed.
     /// </summary>
-    private void InvoiceLineGrid_CellEditEnding(object sender, DataGridCellEditEndingEventArgs e)
+    private void InvoiceLineGrid_CellEditEnding(object? sender, DataGridCellEditEndingEventArgs e)
     {
         if (e.EditAction == DataGridEditAction.Commit)
         {

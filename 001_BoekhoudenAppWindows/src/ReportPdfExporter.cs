@@ -83,7 +83,7 @@ public static class ReportPdfExporter
         pdf.AddText(x, y - 18, PdfLayout.FormatAmount(value, culture), 13, true);
     }
 
-    private static void AddSection(SimplePdfDocument pdf, ref decimal y, string title)
+    internal static void AddSection(SimplePdfDocument pdf, ref decimal y, string title)
     {
         // Asks for 65 points, so a section title is not left alone at the bottom of a page without
         // its header row and first data row.

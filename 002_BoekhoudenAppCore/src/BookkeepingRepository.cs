@@ -2561,7 +2561,7 @@ public sealed class BookkeepingRepository
 
     private SQLiteConnection Open()
     {
-        var connection = new SQLiteConnection($"Data Source={_databasePath};Version=3;");
+        var connection = new SQLiteConnection($"Data Source={_databasePath};Version=3;Foreign Keys=False;");
         connection.Open();
         return connection;
     }
