@@ -143,7 +143,8 @@ public partial class MainWindow
     private IEnumerable<BookDocument> DocumentsWithoutFile() => _documentRows.Where(document => !File.Exists(document.StoredPath));
 
     /// <summary>
-    /// Looks in the latest 1000 log entries, as the closing check and the backup tab do.
+    /// Looks in the latest 1000 log entries, as the closing check does; FillBackupInfo read them
+    /// earlier in LoadData.
     /// </summary>
-    private bool HasBackup() => _repository.GetAuditLogs(1000).Any(row => row.Area == "Back-up" && row.Action == "Gemaakt");
+    private bool HasBackup() => _lastBackup is not null;
 }

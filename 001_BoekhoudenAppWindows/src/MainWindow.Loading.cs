@@ -45,6 +45,11 @@ public partial class MainWindow
     private IReadOnlyList<BusinessRelation> _debtors = [];
     private IReadOnlyList<BusinessRelation> _creditors = [];
 
+    /// <summary>
+    /// The newest "Back-up / Gemaakt" entry among the latest 1000 log entries, read once per LoadData.
+    /// </summary>
+    private AuditLogEntry? _lastBackup;
+
     public MainWindow()
     {
         InitializeComponent();
@@ -281,10 +286,10 @@ public partial class MainWindow
     {
         BackupDatabasePath.Text = _repository.DatabasePath;
         BackupDocumentPath.Text = _repository.DocumentStoragePath;
-        var last = _repository.GetAuditLogs(1000).FirstOrDefault(row => row.Area == "Back-up" && row.Action == "Gemaakt");
-        BackupLastText.Text = last is null
+        _lastBackup = _repository.GetAuditLogs(1000).FirstOrDefault(row => row.Area == "Back-up" && row.Action == "Gemaakt");
+        BackupLastText.Text = _lastBackup is null
             ? "Nog geen back-up gemaakt."
-            : $"Laatste back-up: {last.CreatedAt:dd-MM-yyyy HH:mm} ({last.Description})";
+            : $"Laatste back-up: {_lastBackup.CreatedAt:dd-MM-yyyy HH:mm} ({_lastBackup.Description})";
     }
 
     private void Refresh_Click(object sender, RoutedEventArgs e)
