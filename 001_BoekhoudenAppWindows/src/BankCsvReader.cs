@@ -15,8 +15,10 @@ public static class BankCsvReader
 
     /// <summary>
     /// Columns are found by their header name; ';' separates when the header holds one, else ','.
-    /// The import key joins a line's own fields, so the same line read again gets the same key and
-    /// AddBankMutations skips it. A line that cannot be read is left out and named in WarningText.
+    /// The import key joins a line's own fields and, from the second equal line of the file on, its
+    /// occurrence among them, so equal payments on one day are each imported, and the same file read
+    /// again gets the same keys and AddBankMutations skips them. A line that cannot be read is left
+    /// out and named in WarningText.
     /// </summary>
     public static BankCsvImportResult Read(string path)
     {
@@ -33,6 +35,7 @@ public static class BankCsvReader
             Column("Rekening"), Column("Tegenrekening"), Column("Code"), Column("Af Bij"), Column("Bedrag (EUR)"), Column("Mededelingen"));
         var mutations = new List<BankMutation>();
         var warnings = new List<string>();
+        var occurrences = new Dictionary<string, int>();
 
         for (var index = 1; index < lines.Length; index++)
         {
@@ -55,6 +58,8 @@ public static class BankCsvReader
             var credit = Field(direction) == "Bij" ? value : 0m;
             var importKey = string.Join("|", day.ToString("yyyyMMdd", CultureInfo.InvariantCulture), Field(name), Field(account),
                 Field(counterAccount), Field(code), Field(direction), value.ToString(CultureInfo.InvariantCulture), Field(notes));
+            var occurrence = occurrences[importKey] = occurrences.GetValueOrDefault(importKey) + 1;
+            importKey += occurrence > 1 ? $"|{occurrence}" : string.Empty;
             mutations.Add(new BankMutation(0, day, Field(counterAccount), Field(name), Field(notes), Field(account), Field(code), debit, credit, importKey));
         }
 

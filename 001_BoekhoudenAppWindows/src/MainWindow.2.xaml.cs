@@ -606,7 +606,12 @@ public partial class MainWindow : Window
         tab.Header = TabHeaders[MainTabs.Items.Count];
         var panel = new StackPanel();
         foreach (var child in children)
+        {
+            // Lists are read-only; only the invoice lines are typed in their grid.
+            if (child is DataGrid grid && grid != InvoiceLineGrid)
+                grid.IsReadOnly = true;
             panel.Children.Add(child);
+        }
 
         // The tab is only filled here, so a tab passed in keeps its own reference, as DocumentsTab
         // does, and can still be found later.

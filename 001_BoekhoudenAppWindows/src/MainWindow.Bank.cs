@@ -6,8 +6,15 @@ namespace BoekhoudenApp.Windows;
 
 public partial class MainWindow
 {
+    /// <summary>
+    /// The id of the mutation in the form; null while the form holds a new one.
+    /// </summary>
+    private int? _bankFormId;
+
     private BankMutation? SelectedBankMutation() =>
         BankGrid.SelectedItem is BankRow row ? _bankMutations.FirstOrDefault(mutation => mutation.Id == row.Id) : null;
+
+    private BankMutation? FormBankMutation() => _bankMutations.FirstOrDefault(mutation => mutation.Id == _bankFormId);
 
     /// <summary>
     /// An empty amount counts as zero; text that is no amount gives null.
@@ -27,8 +34,17 @@ public partial class MainWindow
         }
     }
 
+    /// <summary>
+    /// Fills the form with a mutation to change, or empties it and the list's selection (null).
+    /// </summary>
     private void ShowBankForm(BankMutation? mutation)
     {
+        _bankFormId = mutation?.Id;
+        if (mutation is null)
+        {
+            BankGrid.SelectedItem = null;
+        }
+
         BankDate.SelectedDate = mutation?.Date ?? DateTime.Today;
         BankCode.Text = mutation?.Code ?? string.Empty;
         BankCounterAccount.Text = mutation?.CounterAccount ?? string.Empty;
@@ -43,7 +59,7 @@ public partial class MainWindow
     }
 
     /// <summary>
-    /// Adds a mutation, or updates the selected one keeping its import key, status and link.
+    /// Adds a mutation, or updates the one in the form keeping its import key, status and link.
     /// </summary>
     private void AddBank_Click(object sender, RoutedEventArgs e)
     {
@@ -55,7 +71,7 @@ public partial class MainWindow
 
         var mutation = new BankMutation(0, date, BankCounterAccount.Text.Trim(), BankName.Text.Trim(), BankDescription.Text.Trim(),
             BankIban.Text.Trim(), BankCode.Text.Trim(), debit, credit);
-        var selected = SelectedBankMutation();
+        var selected = FormBankMutation();
         RunBankAction(
             () =>
             {
@@ -77,13 +93,12 @@ public partial class MainWindow
 
     private void NewBank_Click(object sender, RoutedEventArgs e)
     {
-        BankGrid.SelectedItem = null;
         ShowBankForm(null);
     }
 
     private void DeleteBank_Click(object sender, RoutedEventArgs e)
     {
-        if (SelectedBankMutation() is { } mutation && Confirm($"Bankmutatie van {mutation.Date:dd-MM-yyyy} ({mutation.Name}) verwijderen?"))
+        if (FormBankMutation() is { } mutation && Confirm($"Bankmutatie van {mutation.Date:dd-MM-yyyy} ({mutation.Name}) verwijderen?"))
         {
             RunBankAction(() => _repository.DeleteBankMutation(mutation.Id), "Bankmutatie verwijderd.");
         }
@@ -164,7 +179,7 @@ public partial class MainWindow
     {
         if (SelectedBankMutation() is { } mutation && !(mutation.LinkedId is int id && OpenLinkedRecord(mutation.LinkedType, id)))
         {
-            BankResultText.Text = "Deze bankmutatie is niet aan een factuur, uitgave, inkomst of document gekoppeld.";
+            BankResultText.Text = "Deze bankmutatie is niet aan een factuur, uitgave of inkomst gekoppeld.";
         }
     }
 

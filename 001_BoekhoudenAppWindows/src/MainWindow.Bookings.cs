@@ -11,7 +11,7 @@ public partial class MainWindow
 
     /// <summary>
     /// The controls of the income or expense form, which share one form logic. SelectedId holds the
-    /// booking being changed; null means saving adds a new one.
+    /// booking being changed; null means saving adds a new one. Grid is the form's list.
     /// </summary>
     private sealed record BookingForm(
         TransactionType Type,
@@ -26,18 +26,19 @@ public partial class MainWindow
         TextBox Gross,
         TextBox Statement,
         Button SaveButton,
-        TextBlock ResultText)
+        TextBlock ResultText,
+        DataGrid Grid)
     {
         public int? SelectedId { get; set; }
     }
 
     private BookingForm IncomeForm => _incomeForm ??= new(
         TransactionType.Income, IncomeFormTitle, IncomeInvoiceDate, IncomePaymentDate, IncomeInvoiceNumber, IncomeRelation,
-        IncomeDescription, IncomeLedger, IncomeVatRate, IncomeGross, IncomeStatement, IncomeSaveButton, IncomeResultText);
+        IncomeDescription, IncomeLedger, IncomeVatRate, IncomeGross, IncomeStatement, IncomeSaveButton, IncomeResultText, IncomeGrid);
 
     private BookingForm ExpenseForm => _expenseForm ??= new(
         TransactionType.Expense, ExpenseFormTitle, ExpenseInvoiceDate, ExpensePaymentDate, ExpenseInvoiceNumber, ExpenseRelation,
-        ExpenseDescription, ExpenseLedger, ExpenseVatRate, ExpenseGross, ExpenseStatement, ExpenseSaveButton, ExpenseResultText);
+        ExpenseDescription, ExpenseLedger, ExpenseVatRate, ExpenseGross, ExpenseStatement, ExpenseSaveButton, ExpenseResultText, ExpenseGrid);
 
     private void AddIncome_Click(object sender, RoutedEventArgs e)
     {
@@ -98,12 +99,18 @@ public partial class MainWindow
     }
 
     /// <summary>
-    /// Loads a booking into the form, or clears it for a new one (null) dated today at 21% VAT.
+    /// Loads a booking into the form, or clears it and its list's selection for a new one (null)
+    /// dated today at 21% VAT.
     /// </summary>
     private static void FillBookingForm(BookingForm form, BookTransaction? booking)
     {
         var name = form.Type.ToDbValue();
         form.SelectedId = booking?.Id;
+        if (booking is null)
+        {
+            form.Grid.SelectedItem = null;
+        }
+
         form.Title.Text = booking is null ? $"Nieuwe {name.ToLowerInvariant()}" : $"{name} wijzigen";
         form.SaveButton.Content = booking is null ? "Toevoegen" : "Opslaan";
         form.InvoiceDate.SelectedDate = booking?.InvoiceDate ?? DateTime.Today;

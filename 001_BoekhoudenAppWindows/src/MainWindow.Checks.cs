@@ -65,9 +65,12 @@ public partial class MainWindow
                 Money.Format(invoice.GrossAmount), "Factuur", invoice.Id));
         }
 
+        // An income without number or customer has its own row above, and an invoice is checked once
+        // per line; each finding is listed once.
         for (var quarter = (start.Month + 2) / 3; quarter <= (end.Month + 2) / 3; quarter++)
         {
-            foreach (var check in _repository.GetVatReturn(year, quarter).Checks.Where(check => check.Severity != "OK"))
+            foreach (var check in _repository.GetVatReturn(year, quarter).Checks.Distinct().Where(check => check.Severity != "OK"
+                         && !(check.Source == "Inkomsten" && check.Message is "Verkoop zonder factuurnummer." or "Verkoop zonder klant.")))
             {
                 rows.Add(new ControlCheckRow(check.Severity == "Fout" ? "Fout" : "Waarschuwing", "BTW",
                     check.TransactionId is null ? $"Kwartaal {quarter} {check.Source}" : $"Kwartaal {quarter} {check.Source} #{check.TransactionId}",

@@ -10,8 +10,15 @@ namespace BoekhoudenApp.Windows;
 
 public partial class MainWindow
 {
+    /// <summary>
+    /// The id of the document in the form; null while the form holds a new one.
+    /// </summary>
+    private int? _documentFormId;
+
     private BookDocument? SelectedDocument() =>
         DocumentGrid.SelectedItem is DocumentRow row ? _documentRows.FirstOrDefault(document => document.Id == row.Id) : null;
+
+    private BookDocument? FormDocument() => _documentRows.FirstOrDefault(document => document.Id == _documentFormId);
 
     /// <summary>
     /// Shows the documents that pass DocumentFilter: one link type, the unlinked ones ("Geen"), those
@@ -36,8 +43,17 @@ public partial class MainWindow
         ApplySearch(DocumentSearch, DocumentGrid);
     }
 
+    /// <summary>
+    /// Fills the form with a document to change, or empties it and the list's selection (null).
+    /// </summary>
     private void ShowDocumentForm(BookDocument? document)
     {
+        _documentFormId = document?.Id;
+        if (document is null)
+        {
+            DocumentGrid.SelectedItem = null;
+        }
+
         DocumentDate.SelectedDate = document?.DocumentDate ?? DateTime.Today;
         DocumentTitle.Text = document?.Title ?? string.Empty;
         DocumentLinkedType.SelectedItem = document?.LinkedType ?? "Geen";
@@ -84,7 +100,7 @@ public partial class MainWindow
             return;
         }
 
-        var selected = SelectedDocument();
+        var selected = FormDocument();
         if (RunAction(DocumentResultText, () =>
             {
                 var storedPath = selected?.StoredPath ?? string.Empty;
@@ -121,13 +137,12 @@ public partial class MainWindow
 
     private void NewDocument_Click(object sender, RoutedEventArgs e)
     {
-        DocumentGrid.SelectedItem = null;
         ShowDocumentForm(null);
     }
 
     private void DeleteDocument_Click(object sender, RoutedEventArgs e)
     {
-        if (SelectedDocument() is { } document
+        if (FormDocument() is { } document
             && Confirm($"Document '{document.Title}' verwijderen?")
             && RunAction(DocumentResultText, () => _repository.DeleteDocument(document.Id), "Document verwijderd."))
         {
@@ -221,11 +236,6 @@ public partial class MainWindow
                 BankSearch.Text = string.Empty;
                 SelectTabByHeader("Bankmutaties");
                 SelectGridRow(BankGrid, (BankRow row) => row.Id == id);
-                return true;
-            case "Document":
-                DocumentSearch.Text = string.Empty;
-                SelectTabByHeader("Documenten");
-                SelectGridRow(DocumentGrid, (DocumentRow row) => row.Id == id);
                 return true;
             default:
                 return false;

@@ -33,6 +33,7 @@ public partial class MainWindow
     private void CreateExportPackage_Click(object sender, RoutedEventArgs e)
     {
         var (year, label, invoices, documents) = ExportPackageContents();
+        var missing = documents.RemoveAll(document => !File.Exists(document.StoredPath));
         var path = AskSavePath($"Exportpakket {year} {label}.zip", "Zip-bestand (*.zip)|*.zip");
         if (path is null)
         {
@@ -42,7 +43,8 @@ public partial class MainWindow
         var created = RunAction(ExportPackageStatusText, () =>
         {
             var result = WriteExportPackage(path, invoices, documents);
-            var summary = $"Exportpakket {year} {label}: {result.InvoiceCount} facturen en {result.DocumentCount} documenten";
+            var summary = $"Exportpakket {year} {label}: {result.InvoiceCount} facturen en {result.DocumentCount} documenten"
+                + (missing == 0 ? string.Empty : $" ({missing} documenten zonder bestand weggelaten)");
             _repository.AddAuditLog("Export", "Pakket gemaakt", "Exportpakket", null, $"{summary} naar {path}.");
             ExportPackageStatusText.Text = $"{summary} opgeslagen in {path}.";
         });

@@ -9,6 +9,11 @@ public partial class MainWindow
 {
     private ObservableCollection<InvoiceLineEditRow> _invoiceLines = [];
 
+    /// <summary>
+    /// The id of the invoice in the form; null while the form holds a new one.
+    /// </summary>
+    private int? _invoiceFormId;
+
     private void InvoiceGrid_SelectionChanged(object sender, SelectionChangedEventArgs e)
     {
         if (InvoiceGrid.SelectedItem is not InvoiceRow row)
@@ -17,11 +22,12 @@ public partial class MainWindow
         }
 
         var invoice = _invoices.First(item => item.Id == row.Id);
+        _invoiceFormId = invoice.Id;
         InvoiceNumber.Text = invoice.InvoiceNumber;
         InvoiceDate.SelectedDate = invoice.InvoiceDate;
         InvoiceDueDate.SelectedDate = invoice.DueDate;
         InvoicePaidDate.SelectedDate = invoice.PaidDate;
-        InvoiceRelation.Text = invoice.RelationName;
+        InvoiceRelation.Text = invoice.RelationName ?? string.Empty;
         InvoiceDescription.Text = invoice.Description;
         InvoiceStatus.SelectedItem = invoice.Status;
         InvoiceVatRate.SelectedItem = invoice.VatRate;
@@ -38,6 +44,7 @@ public partial class MainWindow
     private void NewInvoice_Click(object sender, RoutedEventArgs e)
     {
         InvoiceGrid.SelectedItem = null;
+        _invoiceFormId = null;
         var (dueDate, vatRate) = InvoiceTermsFor(InvoiceRelation.Text, DateTime.Today);
         InvoiceNumber.Text = NextInvoiceNumber("Factuurnummer prefix");
         InvoiceDate.SelectedDate = DateTime.Today;
@@ -54,7 +61,7 @@ public partial class MainWindow
 
     private void SaveInvoice_Click(object sender, RoutedEventArgs e)
     {
-        var id = (InvoiceGrid.SelectedItem as InvoiceRow)?.Id;
+        var id = _invoiceFormId;
         var number = InvoiceNumber.Text.Trim();
         if (_repository.InvoiceNumberExists(number, id))
         {
@@ -62,6 +69,7 @@ public partial class MainWindow
             return;
         }
 
+        CommitInvoiceLines();
         var (lines, valid) = ReadInvoiceLines();
         if (!valid)
         {
@@ -152,11 +160,15 @@ public partial class MainWindow
 
     private void DeleteInvoice_Click(object sender, RoutedEventArgs e)
     {
-        if (SelectedInvoice() is { } invoice
-            && Confirm($"Factuur {invoice.InvoiceNumber} verwijderen?")
+        if (_invoices.FirstOrDefault(item => item.Id == _invoiceFormId) is not { } invoice)
+        {
+            InvoiceResultText.Text = "Kies eerst een factuur.";
+        }
+        else if (Confirm($"Factuur {invoice.InvoiceNumber} verwijderen?")
             && RunAction(InvoiceResultText, () => _repository.DeleteInvoice(invoice.Id), $"Factuur {invoice.InvoiceNumber} verwijderd."))
         {
             LoadData();
+            NewInvoice_Click(sender, e);
         }
     }
 
@@ -164,11 +176,13 @@ public partial class MainWindow
     {
         // Before any invoice was shown the grid is not bound yet.
         InvoiceLineGrid.ItemsSource ??= _invoiceLines;
+        CommitInvoiceLines();
         _invoiceLines.Add(InvoiceLineEditRow.CreateDefault(InvoiceVatRate.SelectedItem as decimal? ?? 21m));
     }
 
     private void DeleteInvoiceLine_Click(object sender, RoutedEventArgs e)
     {
+        CommitInvoiceLines();
         if (InvoiceLineGrid.SelectedItem is InvoiceLineEditRow row)
         {
             _invoiceLines.Remove(row);
@@ -177,13 +191,30 @@ public partial class MainWindow
     }
 
     /// <summary>
-    /// The event fires before the edit reaches the row, so the totals are read once it is committed.
+    /// The event fires before the edit reaches the row, which the grid only commits when the row is
+    /// left; so once the cell is done, the row is committed and the totals are read.
     /// </summary>
     private void InvoiceLineGrid_CellEditEnding(object? sender, DataGridCellEditEndingEventArgs e)
     {
         if (e.EditAction == DataGridEditAction.Commit)
         {
-            Dispatcher.BeginInvoke(() => ShowInvoiceTotals(InvoiceLineTotals(ReadInvoiceLines().Lines)));
+            Dispatcher.BeginInvoke(() =>
+            {
+                CommitInvoiceLines();
+                ShowInvoiceTotals(InvoiceLineTotals(ReadInvoiceLines().Lines));
+            });
+        }
+    }
+
+    /// <summary>
+    /// Commits the line being edited, so that reading the lines sees what was typed, and refreshes
+    /// the grid so each line shows its amounts.
+    /// </summary>
+    private void CommitInvoiceLines()
+    {
+        if (InvoiceLineGrid.CommitEdit(DataGridEditingUnit.Row, true))
+        {
+            InvoiceLineGrid.Items.Refresh();
         }
     }
 
@@ -287,7 +318,7 @@ public partial class MainWindow
             Id = 0,
             InvoiceNumber = NextInvoiceNumber(credit ? "Creditfactuur prefix" : "Factuurnummer prefix"),
             InvoiceDate = DateTime.Today,
-            DueDate = InvoiceTermsFor(invoice.RelationName, DateTime.Today).DueDate,
+            DueDate = InvoiceTermsFor(invoice.RelationName ?? string.Empty, DateTime.Today).DueDate,
             PaidDate = null,
             LastReminderDate = null,
             Description = credit ? $"Creditfactuur voor {invoice.InvoiceNumber}" : invoice.Description,

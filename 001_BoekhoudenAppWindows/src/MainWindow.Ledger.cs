@@ -22,7 +22,6 @@ public partial class MainWindow
 
     private void NewLedger_Click(object sender, RoutedEventArgs e)
     {
-        LedgerGrid.SelectedItem = null;
         ShowLedgerForm(null);
     }
 
@@ -68,7 +67,7 @@ public partial class MainWindow
 
     private void DeleteLedger_Click(object sender, RoutedEventArgs e)
     {
-        if (LedgerGrid.SelectedItem is not LedgerAccount account)
+        if (_repository.GetLedgerAccounts().FirstOrDefault(item => item.Number == _originalLedgerNumber) is not { } account)
         {
             LedgerResultText.Text = "Kies eerst een grootboekrekening.";
             return;
@@ -83,11 +82,17 @@ public partial class MainWindow
     }
 
     /// <summary>
-    /// Fills the form with an account to change, or empties it for a new one (null).
+    /// Fills the form with an account to change, or empties it and the list's selection for a new
+    /// one (null).
     /// </summary>
     private void ShowLedgerForm(LedgerAccount? account)
     {
         _originalLedgerNumber = account?.Number;
+        if (account is null)
+        {
+            LedgerGrid.SelectedItem = null;
+        }
+
         LedgerNumber.Text = account?.Number.ToString(CultureInfo.InvariantCulture) ?? string.Empty;
         LedgerName.Text = account?.Name ?? string.Empty;
         LedgerAccountType.Text = account?.AccountType ?? string.Empty;

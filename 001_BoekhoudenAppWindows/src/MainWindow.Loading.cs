@@ -59,6 +59,7 @@ public partial class MainWindow
         DatabasePathText.Text = $"Database: {_repository.DatabasePath}";
         FillComboBoxes();
         LoadData();
+        NewInvoice_Click(this, new RoutedEventArgs());
     }
 
     /// <summary>

@@ -8,21 +8,28 @@ namespace BoekhoudenApp.Windows;
 public partial class MainWindow
 {
     /// <summary>
-    /// The controls of the debtor or the creditor tab; both tabs share one form logic.
+    /// The controls of the debtor or the creditor tab; both tabs share one form logic. SelectedId
+    /// holds the relation being changed; null means saving adds a new one.
     /// </summary>
     private sealed record RelationForm(
         RelationType Type, TextBlock Title, TextBox Company, TextBox FirstName, TextBox LastName, TextBox Address,
         TextBox PostalCode, TextBox City, TextBox Country, TextBox Phone, TextBox Email, TextBox VatNumber,
         TextBox ChamberOfCommerce, TextBox PaymentTermDays, TextBox DefaultVatRate, TextBox Iban, Button SaveButton,
-        TextBlock Result, DataGrid Grid);
+        TextBlock Result, DataGrid Grid)
+    {
+        public int? SelectedId { get; set; }
+    }
 
-    private RelationForm DebtorForm => new(
+    private RelationForm? _debtorForm;
+    private RelationForm? _creditorForm;
+
+    private RelationForm DebtorForm => _debtorForm ??= new(
         RelationType.Debtor, DebtorFormTitle, DebtorCompany, DebtorFirstName, DebtorLastName, DebtorAddress,
         DebtorPostalCode, DebtorCity, DebtorCountry, DebtorPhone, DebtorEmail, DebtorVatNumber,
         DebtorChamberOfCommerce, DebtorPaymentTermDays, DebtorDefaultVatRate, DebtorIban, DebtorSaveButton,
         DebtorResultText, DebtorGrid);
 
-    private RelationForm CreditorForm => new(
+    private RelationForm CreditorForm => _creditorForm ??= new(
         RelationType.Creditor, CreditorFormTitle, CreditorCompany, CreditorFirstName, CreditorLastName, CreditorAddress,
         CreditorPostalCode, CreditorCity, CreditorCountry, CreditorPhone, CreditorEmail, CreditorVatNumber,
         CreditorChamberOfCommerce, CreditorPaymentTermDays, CreditorDefaultVatRate, CreditorIban, CreditorSaveButton,
@@ -44,13 +51,20 @@ public partial class MainWindow
 
     private void CreditorGrid_SelectionChanged(object sender, SelectionChangedEventArgs e) => ShowSelectedRelation(CreditorForm);
 
-    private BusinessRelation? SelectedRelation(RelationForm form) =>
-        form.Grid.SelectedItem is RelationRow row
-            ? (form.Type == RelationType.Debtor ? _debtors : _creditors).FirstOrDefault(relation => relation.Id == row.Id)
-            : null;
+    private BusinessRelation? SelectedRelation(RelationForm form, int? id) =>
+        (form.Type == RelationType.Debtor ? _debtors : _creditors).FirstOrDefault(relation => relation.Id == id);
 
+    /// <summary>
+    /// Fills the form with a relation to change, or empties it and the list's selection (null).
+    /// </summary>
     private static void ShowRelationForm(RelationForm form, BusinessRelation? relation)
     {
+        form.SelectedId = relation?.Id;
+        if (relation is null)
+        {
+            form.Grid.SelectedItem = null;
+        }
+
         form.Company.Text = relation?.CompanyName ?? string.Empty;
         form.FirstName.Text = relation?.FirstName ?? string.Empty;
         form.LastName.Text = relation?.LastName ?? string.Empty;
@@ -71,7 +85,7 @@ public partial class MainWindow
     }
 
     /// <summary>
-    /// Adds the relation, or updates the selected one. An empty payment term or VAT rate is stored
+    /// Adds the relation, or updates the one in the form. An empty payment term or VAT rate is stored
     /// as none; one that does not parse, or a relation without company and name, is refused.
     /// </summary>
     private void SaveRelation(RelationForm form)
@@ -80,7 +94,7 @@ public partial class MainWindow
         var rateText = form.DefaultVatRate.Text.Trim();
         int? term = int.TryParse(termText, NumberStyles.None, CultureInfo.InvariantCulture, out var days) ? days : null;
         decimal? rate = TryParseAmount(rateText, out var vatRate) ? vatRate : null;
-        var selected = SelectedRelation(form);
+        var selected = SelectedRelation(form, form.SelectedId);
         var relation = new BusinessRelation(
             selected?.Id ?? 0, form.Type, form.Company.Text.Trim(), form.FirstName.Text.Trim(), form.LastName.Text.Trim(),
             form.Address.Text.Trim(), form.PostalCode.Text.Trim(), form.City.Text.Trim(), form.Country.Text.Trim(),
@@ -112,13 +126,12 @@ public partial class MainWindow
 
     private static void NewRelation(RelationForm form)
     {
-        form.Grid.SelectedItem = null;
         ShowRelationForm(form, null);
     }
 
     private void DeleteRelation(RelationForm form)
     {
-        if (SelectedRelation(form) is { } relation
+        if (SelectedRelation(form, form.SelectedId) is { } relation
             && Confirm($"{form.Type.ToDbValue()} '{relation.DisplayName}' verwijderen?")
             && RunAction(form.Result, () => _repository.DeleteRelation(relation.Id), $"{form.Type.ToDbValue()} verwijderd."))
         {
@@ -129,7 +142,7 @@ public partial class MainWindow
 
     private void ShowSelectedRelation(RelationForm form)
     {
-        if (SelectedRelation(form) is { } relation)
+        if (SelectedRelation(form, (form.Grid.SelectedItem as RelationRow)?.Id) is { } relation)
         {
             ShowRelationForm(form, relation);
         }

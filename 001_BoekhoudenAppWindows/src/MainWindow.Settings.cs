@@ -21,7 +21,6 @@ public partial class MainWindow
 
     private void NewSetting_Click(object sender, RoutedEventArgs e)
     {
-        SettingsGrid.SelectedItem = null;
         ShowSettingForm(null);
     }
 
@@ -52,14 +51,14 @@ public partial class MainWindow
 
     private void DeleteSetting_Click(object sender, RoutedEventArgs e)
     {
-        if (SettingsGrid.SelectedItem is not Setting setting)
+        if (_originalSettingKey is not { } key)
         {
             SettingsResultText.Text = "Kies eerst een instelling.";
             return;
         }
 
-        if (Confirm($"Instelling '{setting.Key}' verwijderen?")
-            && RunAction(SettingsResultText, () => _repository.DeleteSetting(setting.Key), $"Instelling '{setting.Key}' verwijderd."))
+        if (Confirm($"Instelling '{key}' verwijderen?")
+            && RunAction(SettingsResultText, () => _repository.DeleteSetting(key), $"Instelling '{key}' verwijderd."))
         {
             LoadData();
             ShowSettingForm(null);
@@ -67,11 +66,17 @@ public partial class MainWindow
     }
 
     /// <summary>
-    /// Fills the form with a setting to change, or empties it for a new one (null).
+    /// Fills the form with a setting to change, or empties it and the list's selection for a new
+    /// one (null).
     /// </summary>
     private void ShowSettingForm(Setting? setting)
     {
         _originalSettingKey = setting?.Key;
+        if (setting is null)
+        {
+            SettingsGrid.SelectedItem = null;
+        }
+
         SettingKey.Text = setting?.Key ?? string.Empty;
         SettingValue.Text = setting?.Value ?? string.Empty;
         SettingFormTitle.Text = setting is null ? "Nieuwe instelling" : "Instelling wijzigen";

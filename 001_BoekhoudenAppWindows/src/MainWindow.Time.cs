@@ -6,6 +6,11 @@ namespace BoekhoudenApp.Windows;
 
 public partial class MainWindow
 {
+    /// <summary>
+    /// The id of the entry in the form; null while the form holds a new one.
+    /// </summary>
+    private int? _timeFormId;
+
     private void TimeGrid_SelectionChanged(object sender, SelectionChangedEventArgs e)
     {
         if (TimeGrid.SelectedItem is not TimeEntryRow row)
@@ -14,9 +19,10 @@ public partial class MainWindow
         }
 
         var entry = _timeEntries.First(item => item.Id == row.Id);
+        _timeFormId = entry.Id;
         TimeDate.SelectedDate = entry.Date;
         TimeProject.Text = entry.Project;
-        TimeRelation.Text = entry.RelationName;
+        TimeRelation.Text = entry.RelationName ?? string.Empty;
         TimeDescription.Text = entry.Description;
         TimeHours.Text = entry.Hours.ToString("0.##", NlCulture);
         TimeHourlyRate.Text = entry.HourlyRate.ToString("0.00", NlCulture);
@@ -29,6 +35,7 @@ public partial class MainWindow
     private void NewTimeEntry_Click(object sender, RoutedEventArgs e)
     {
         TimeGrid.SelectedItem = null;
+        _timeFormId = null;
         TimeDate.SelectedDate = DateTime.Today;
         TimeProject.Text = string.Empty;
         TimeRelation.Text = string.Empty;
@@ -42,7 +49,7 @@ public partial class MainWindow
     }
 
     /// <summary>
-    /// Adds the form as a new entry or updates the selected one, which keeps its invoice link.
+    /// Adds the form as a new entry or updates the one in the form, which keeps its invoice link.
     /// </summary>
     private void SaveTimeEntry_Click(object sender, RoutedEventArgs e)
     {
@@ -52,7 +59,7 @@ public partial class MainWindow
             return;
         }
 
-        var id = (TimeGrid.SelectedItem as TimeEntryRow)?.Id;
+        var id = _timeFormId;
         var entry = new TimeEntry(
             id ?? 0,
             TimeDate.SelectedDate ?? DateTime.Today,
@@ -83,16 +90,17 @@ public partial class MainWindow
 
     private void DeleteTimeEntry_Click(object sender, RoutedEventArgs e)
     {
-        if (TimeGrid.SelectedItem is not TimeEntryRow row)
+        if (_timeEntries.FirstOrDefault(item => item.Id == _timeFormId) is not { } entry)
         {
             TimeResultText.Text = "Kies eerst een urenregel.";
             return;
         }
 
-        if (Confirm($"Urenregel {row.Date} {row.Description} verwijderen?")
-            && RunAction(TimeResultText, () => _repository.DeleteTimeEntry(row.Id), "Urenregel verwijderd."))
+        if (Confirm($"Urenregel {entry.Date:dd-MM-yyyy} {entry.Description} verwijderen?")
+            && RunAction(TimeResultText, () => _repository.DeleteTimeEntry(entry.Id), "Urenregel verwijderd."))
         {
             LoadData();
+            NewTimeEntry_Click(sender, e);
         }
     }
 

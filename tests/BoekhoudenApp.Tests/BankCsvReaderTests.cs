@@ -6,7 +6,7 @@ namespace BoekhoudenApp.Tests;
 public class BankCsvReaderTests
 {
     [Fact]
-    public void ImportSkipsRepeatedLinesAndNamesUnreadableOnes()
+    public void ImportKeepsEqualLinesSkipsARepeatedFileAndNamesUnreadableLines()
     {
         using var db = new TestDatabase();
         var path = Path.Combine(db.Folder, "bank.csv");
@@ -22,10 +22,11 @@ public class BankCsvReaderTests
         var first = db.Repository.AddBankMutations(read.Mutations);
         var second = db.Repository.AddBankMutations(BankCsvReader.Read(path).Mutations);
 
-        Assert.Equal((1, 1), (first.ImportedCount, first.SkippedCount));
+        Assert.Equal((2, 0), (first.ImportedCount, first.SkippedCount));
         Assert.Contains("Regel 4", read.WarningText);
         Assert.Equal((0, 2), (second.ImportedCount, second.SkippedCount));
-        var mutation = Assert.Single(db.Repository.GetBankMutations());
-        Assert.Equal(("Klant; BV", 121m, new DateTime(2024, 1, 5)), (mutation.Name, mutation.Credit, mutation.Date));
+        Assert.All(db.Repository.GetBankMutations(), mutation =>
+            Assert.Equal(("Klant; BV", 121m, new DateTime(2024, 1, 5)), (mutation.Name, mutation.Credit, mutation.Date)));
+        Assert.Equal(242m, db.Repository.GetBankBalance());
     }
 }
