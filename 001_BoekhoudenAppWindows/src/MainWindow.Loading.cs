@@ -60,6 +60,8 @@ public partial class MainWindow
         FillComboBoxes();
         LoadData();
         NewInvoice_Click(this, new RoutedEventArgs());
+        NewTimeEntry_Click(this, new RoutedEventArgs());
+        ShowLedgerForm(null);
     }
 
     /// <summary>

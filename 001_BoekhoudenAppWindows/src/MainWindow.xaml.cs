@@ -330,10 +330,20 @@ namespace BoekhoudenApp.Windows
                     SelectTabByHeader("Uitgaven");
                     SelectGridRow(ExpenseGrid, (TransactionRow item) => item.Id == row.TargetId);
                     break;
+                case "Inkomst":
+                    IncomeSearch.Text = string.Empty;
+                    SelectTabByHeader("Inkomsten");
+                    SelectGridRow(IncomeGrid, (TransactionRow item) => item.Id == row.TargetId);
+                    break;
                 case "Factuur":
                     InvoiceSearch.Text = string.Empty;
                     SelectTabByHeader("Facturen");
                     SelectGridRow(InvoiceGrid, (InvoiceRow item) => item.Id == row.TargetId);
+                    break;
+                case "Document":
+                    DocumentSearch.Text = string.Empty;
+                    SelectTabByHeader("Documenten");
+                    SelectGridRow(DocumentGrid, (DocumentRow item) => item.Id == row.TargetId);
                     break;
                 case "BTW":
                     VatYear.Text = ClosingYear.Text;
