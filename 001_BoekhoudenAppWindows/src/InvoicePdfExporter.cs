@@ -150,8 +150,9 @@ public static class InvoicePdfExporter
         pdf.AddLine(354, y - 52, 527, y - 52, 0.71m, 0.8m, 0.91m);
         AddTotalLine(pdf, y - 70, "Totaal", invoice.GrossAmount, culture, true);
 
-        // Later blocks are placed relative to y, so the VAT note, payment box and footer follow
-        // the totals box on the same page with no further page-break check.
+        // Later blocks are placed relative to y, so the VAT note follows the totals box on the same
+        // page; the payment box and the footer each move to a fresh page when they would reach below
+        // y 32, where the payment box ends when no VAT note comes before it.
         y -= 126;
         string regimeText = InvoiceRegimeText(settings, invoice);
         if (!string.IsNullOrWhiteSpace(regimeText))
@@ -169,6 +170,12 @@ public static class InvoicePdfExporter
             settings,
             "Factuur betaaltekst",
             "Vermeld bij betaling het factuurnummer.");
+        if (y < 104)
+        {
+            pdf.NewPage();
+            AddContinuationHeader(pdf, invoice);
+            y = 720;
+        }
         pdf.AddFilledRectangle(50, y - 72, 495, 80, 0.985m, 0.99m, 1m);
         pdf.AddRectangle(50, y - 72, 495, 80, 0.84m, 0.89m, 0.96m);
         pdf.AddText(66, y - 16, "Betaling", 9, true, 0.09m, 0.22m, 0.38m);
@@ -192,9 +199,16 @@ public static class InvoicePdfExporter
             // Skips past the 80-high payment box. The box has a fixed height, so long payment text
             // can run past it.
             y -= 96;
+            var footerLines = Wrap(ApplyInvoiceTemplate(footer, invoice), 85).ToList();
+            if (y - 14 - 12 * (footerLines.Count - 1) < 32)
+            {
+                pdf.NewPage();
+                AddContinuationHeader(pdf, invoice);
+                y = 720;
+            }
             pdf.AddText(50, y, "Opmerking", 8.5m, true, 0.32m, 0.39m, 0.49m);
             y -= 14;
-            foreach (var part in Wrap(ApplyInvoiceTemplate(footer, invoice), 85))
+            foreach (var part in footerLines)
             {
                 pdf.AddText(50, y, part, 8.2m, false, 0.32m, 0.39m, 0.49m);
                 y -= 12;

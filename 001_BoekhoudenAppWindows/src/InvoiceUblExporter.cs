@@ -39,9 +39,9 @@ public static class InvoiceUblExporter
                 MonetaryTotal(invoice),
                 lines.Select((line, index) => InvoiceLine(index + 1, line))));
 
-        // GetDirectoryName returns null for a root path, so "." keeps CreateDirectory from
-        // receiving null; an existing folder is left as is.
-        Directory.CreateDirectory(Path.GetDirectoryName(path) ?? ".");
+        // The full path gives a bare file name its folder; GetDirectoryName returns null for a root
+        // path, so "." keeps CreateDirectory from receiving null; an existing folder is left as is.
+        Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(path)) ?? ".");
         document.Save(path);
     }
 

@@ -421,6 +421,7 @@ namespace BoekhoudenApp.Windows
                     SelectGridRow(InvoiceGrid, (InvoiceRow item) => item.Id == row.TargetId);
                     break;
                 case "Inkomst":
+                    IncomeSearch.Text = string.Empty;
                     SelectTabByHeader("Inkomsten");
                     SelectGridRow(IncomeGrid, (TransactionRow item) => item.Id == row.TargetId);
                     break;

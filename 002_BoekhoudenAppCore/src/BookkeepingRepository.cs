@@ -735,6 +735,11 @@ public sealed class BookkeepingRepository
     public void DeleteTransaction(int id)
     {
         using var connection = Open();
+        if (GetTransactionDate(connection, id) is DateTime date)
+        {
+            EnsureYearIsOpen(date);
+        }
+
         Execute(connection, "DELETE FROM transactions WHERE id = @id;",
             ("@id", id));
         AddAuditLog("Boekingen", "Verwijderd", "Boeking", id, $"Boeking #{id} verwijderd.");
@@ -1395,9 +1400,16 @@ public sealed class BookkeepingRepository
                     ("@gblCode", account.GblCode),
                     ("@soleProprietorCode", account.SoleProprietorCode),
                     ("@oldNumber", originalNumber));
-                // Renumbering also moves transactions to the new number.
+                // Renumbering also moves transactions, opening balances and journal lines to the new number.
                 Execute(connection, transaction,
                     "UPDATE transactions SET ledger_number = @newNumber WHERE ledger_number = @oldNumber;",
+                    ("@newNumber", account.Number),
+                    ("@oldNumber", originalNumber));
+                Execute(connection, transaction,
+                    """
+                    UPDATE opening_balances SET ledger_number = @newNumber WHERE ledger_number = @oldNumber;
+                    UPDATE journal_lines SET ledger_number = @newNumber WHERE ledger_number = @oldNumber;
+                    """,
                     ("@newNumber", account.Number),
                     ("@oldNumber", originalNumber));
             }
@@ -1435,8 +1447,9 @@ public sealed class BookkeepingRepository
     public void DeleteOrDeactivateLedgerAccount(int number)
     {
         using var connection = Open();
-        // Usage counts only transactions. A used account is deactivated rather than deleted.
-        if (GetLedgerUsageCount(connection, number) > 0)
+        // The usage count holds only transactions; opening balances and journal lines also keep an
+        // account in use. A used account is deactivated rather than deleted.
+        if (GetLedgerUsageCount(connection, number) > 0 || IsLedgerInOpeningBalancesOrJournal(connection, number))
         {
             Execute(connection, "UPDATE ledger_accounts SET is_active = 0 WHERE number = @number;",
                 ("@number", number));
@@ -1592,6 +1605,11 @@ public sealed class BookkeepingRepository
         try
         {
             var year = GetOpeningBalanceYear(connection, transaction, id);
+            if (year is not null)
+            {
+                EnsureYearIsOpen(new DateTime(year.Value, 1, 1));
+            }
+
             Execute(connection, transaction, "DELETE FROM opening_balances WHERE id = @id;",
                 ("@id", id));
             if (year is not null)
@@ -2412,6 +2430,17 @@ public sealed class BookkeepingRepository
         return Convert.ToInt32(command.ExecuteScalar(), CultureInfo.InvariantCulture);
     }
 
+    private static bool IsLedgerInOpeningBalancesOrJournal(SQLiteConnection connection, int number)
+    {
+        using var command = connection.CreateCommand();
+        command.CommandText = """
+            SELECT EXISTS (SELECT 1 FROM opening_balances WHERE ledger_number = @number)
+                OR EXISTS (SELECT 1 FROM journal_lines WHERE ledger_number = @number);
+            """;
+        command.Parameters.AddWithValue("@number", number);
+        return Convert.ToInt32(command.ExecuteScalar(), CultureInfo.InvariantCulture) > 0;
+    }
+
     private void EnsureYearIsOpen(DateTime date)
     {
         if (GetFiscalYearStatus(date.Year) == "Afgesloten")
@@ -2479,6 +2508,15 @@ public sealed class BookkeepingRepository
             // when there are no non-zero rows.
             InsertJournalEntry(connection, transaction, new DateTime(year, 1, 1), "opening_balance", year, $"Beginbalans {year}", lines);
         }
+    }
+
+    private static DateTime? GetTransactionDate(SQLiteConnection connection, int id)
+    {
+        using var command = connection.CreateCommand();
+        command.CommandText = "SELECT invoice_date FROM transactions WHERE id = @id;";
+        command.Parameters.AddWithValue("@id", id);
+        var value = command.ExecuteScalar()?.ToString();
+        return value is null ? null : FromDbDate(value);
     }
 
     private static DateTime GetBankMutationDate(SQLiteConnection connection, SQLiteTransaction transaction, int id)

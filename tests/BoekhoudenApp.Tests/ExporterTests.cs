@@ -29,6 +29,17 @@ public sealed class ExporterTests : IDisposable
 
         AssertPdfShows(path, "F2024-001", "Café de Hoek", "01-03-2024", "Advieswerk", "1.000,00",
             "EUR 1.250,00", "EUR 262,50", "EUR 1.512,50");
+
+        // Eight rows end the table just above the totals' page break; the KOR note, payment box and
+        // footer that follow must still stand on a page.
+        var settings = Settings();
+        (settings["BTW-regime"], settings["Factuur voettekst"]) = ("KOR", "Dank voor uw opdracht.");
+        var lines = _database.Repository.GetInvoiceLines(invoice.Id);
+        InvoicePdfExporter.Export(path, invoice, Enumerable.Repeat(lines[0], 8).ToList(), null, settings, Nl);
+        AssertPdfShows(path, "Betaling", "Dank voor uw opdracht.");
+        var text = File.ReadAllText(path, Encoding.Latin1);
+        Assert.All(System.Text.RegularExpressions.Regex.Matches(text, @" (-?[\d.]+) Td "),
+            match => Assert.True(decimal.Parse(match.Groups[1].Value, CultureInfo.InvariantCulture) >= 30, match.Value));
     }
 
     [Fact]
@@ -71,6 +82,18 @@ public sealed class ExporterTests : IDisposable
         Assert.Equal(
             ["1000.00", "250.00"],
             root.Elements(cac + "InvoiceLine").Select(line => line.Element(cbc + "LineExtensionAmount")?.Value));
+
+        // A bare file name is saved in the current folder.
+        var bareName = $"factuur-{Guid.NewGuid():N}.xml";
+        try
+        {
+            InvoiceUblExporter.Export(bareName, invoice, _database.Repository.GetInvoiceLines(invoice.Id), null, Settings());
+            Assert.True(File.Exists(bareName));
+        }
+        finally
+        {
+            File.Delete(bareName);
+        }
     }
 
     private Invoice AddInvoice()

@@ -17,16 +17,24 @@ public sealed class LedgerSettingsYearTests : IDisposable
     {
         Repository.AddLedgerAccount(new LedgerAccount(3245, "Studie"));
         Repository.AddTransaction(Booking(TransactionType.Expense, new DateTime(2024, 1, 5), 10m, ledger: 3245));
+        Repository.SaveOpeningBalance(2024, 3245, 75m);
 
         Repository.UpdateLedgerAccount(3245, new LedgerAccount(3246, "Opleiding"));
         Assert.Equal(3246, Repository.GetTransactions(TransactionType.Expense).Single().LedgerNumber);
         Assert.DoesNotContain(Repository.GetLedgerAccounts(), account => account.Number == 3245);
+        Assert.Equal((3246, "Opleiding"), Repository.GetOpeningBalances(2024).Select(row => (row.LedgerNumber, row.LedgerName)).Single());
+        Assert.Contains(Repository.GetJournalRows(2024), row => row.LedgerNumber == 3246 && row.Debit == 75m);
 
         // In use: deactivated. Unused: deleted.
         Repository.DeleteOrDeactivateLedgerAccount(3246);
         Repository.DeleteOrDeactivateLedgerAccount(3350);
         Assert.Equal([new LedgerAccount(3246, "Opleiding", false)], Repository.GetLedgerAccounts().Where(account => account.Number is 3246 or 3350));
         Assert.DoesNotContain(Repository.GetLedgerAccounts(true), account => account.Number == 3246);
+
+        // An account with only an opening balance is in use too.
+        Repository.SaveOpeningBalance(2024, 3360, 20m);
+        Repository.DeleteOrDeactivateLedgerAccount(3360);
+        Assert.False(Repository.GetLedgerAccounts().Single(account => account.Number == 3360).IsActive);
     }
 
     [Fact]
@@ -60,6 +68,12 @@ public sealed class LedgerSettingsYearTests : IDisposable
         Assert.Equal("Open", Repository.GetFiscalYearStatus(2023));
         Repository.AddTransaction(booking);
         Assert.Equal(2, Repository.GetTransactions(TransactionType.Income).Count);
+
+        // Deleting from a closed year is refused as well.
+        Repository.CloseFiscalYear(2023);
+        var closed = Repository.GetTransactions(TransactionType.Income).Single(row => row.InvoiceDate.Year == 2023);
+        Assert.Throws<InvalidOperationException>(() => Repository.DeleteTransaction(closed.Id));
+        Assert.Equal(2, Repository.GetTransactions(TransactionType.Income).Count);
     }
 
     [Fact]
@@ -77,6 +91,9 @@ public sealed class LedgerSettingsYearTests : IDisposable
             Repository.GetJournalRows(2024).Select(row => (row.LedgerNumber, row.Debit, row.Credit)));
         Assert.All(Repository.GetJournalRows(2024), row => Assert.Equal(new DateTime(2024, 1, 1), row.Date));
 
+        Repository.CloseFiscalYear(2024);
+        Assert.Throws<InvalidOperationException>(() => Repository.DeleteOpeningBalance(balances[1].Id));
+        Repository.ReopenFiscalYear(2024);
         Repository.DeleteOpeningBalance(balances[1].Id);
         Assert.Equal(new JournalTotals(500m, 500m), Repository.GetJournalTotals(2024));
     }
