@@ -1039,7 +1039,7 @@ public sealed class BookkeepingRepository
     public BankAutoMatchResult LinkCertainBankMatches(int minimumScore = 80)
     {
         var linked = 0;
-        var ambiguous = 0;
+        var skipped = 0;
         foreach (var mutation in GetBankMutations().Where(row => row.Status == "Open"))
         {
             // With the default threshold of 80, an exact amount (70) is not enough on its own. It
@@ -1048,17 +1048,17 @@ public sealed class BookkeepingRepository
             var suggestion = GetBankMatchSuggestions(mutation.Id).FirstOrDefault();
             if (suggestion is null || suggestion.Score < minimumScore)
             {
-                ambiguous++;
+                skipped++;
                 continue;
             }
 
             // This recomputes the suggestions and drops the top candidate. If any other candidate
             // scores within 15 points of it, the line counts as ambiguous and is skipped. Example:
             // top 95 and runner-up 85 differ by 10, so it is not linked.
-            var second = GetBankMatchSuggestions(mutation.Id).Where(row => row.LinkedType != suggestion.LinkedType || row.LinkedId != suggestion.LinkedId).ToList();
-            if (second.Any(row => suggestion.Score - row.Score < 15))
+            var runnersUp = GetBankMatchSuggestions(mutation.Id).Where(row => row.LinkedType != suggestion.LinkedType || row.LinkedId != suggestion.LinkedId).ToList();
+            if (runnersUp.Any(row => suggestion.Score - row.Score < 15))
             {
-                ambiguous++;
+                skipped++;
                 continue;
             }
 
@@ -1066,7 +1066,7 @@ public sealed class BookkeepingRepository
             linked++;
         }
 
-        return new BankAutoMatchResult(linked, ambiguous);
+        return new BankAutoMatchResult(linked, skipped);
     }
 
     public IReadOnlyList<BookTransaction> GetTransactions(TransactionType type)

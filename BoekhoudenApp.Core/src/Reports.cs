@@ -1,5 +1,3 @@
-using System.Data.Common;
-
 namespace BoekhoudenApp.Core;
 
 public sealed record YearOverview(
