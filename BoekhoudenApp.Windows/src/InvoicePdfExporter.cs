@@ -5,7 +5,7 @@ using BoekhoudenApp.Core;
 namespace BoekhoudenApp.Windows;
 
 /// <summary>
-/// Lays out an invoice and a yearly report as PDF pages using fixed point coordinates on a 595-wide
+/// Lays out an invoice as PDF pages using fixed point coordinates on a 595-wide
 /// page, where y counts upward from the bottom, so moving down the page means subtracting from y.
 /// </summary>
 public static class InvoicePdfExporter
@@ -29,20 +29,20 @@ public static class InvoicePdfExporter
 
         pdf.AddFilledRectangle(352, y - 116, 193, 120, 0.94m, 0.97m, 1m);
         pdf.AddRectangle(352, y - 116, 193, 120, 0.75m, 0.84m, 0.95m);
-        AddFactDetail(pdf, 368, y - 18, "Factuurnummer", invoice.InvoiceNumber);
-        AddFactDetail(
+        AddInvoiceDetail(pdf, 368, y - 18, "Factuurnummer", invoice.InvoiceNumber);
+        AddInvoiceDetail(
             pdf,
             368,
             y - 45,
             "Factuurdatum",
             invoice.InvoiceDate.ToString("dd-MM-yyyy", culture));
-        AddFactDetail(
+        AddInvoiceDetail(
             pdf,
             368,
             y - 72,
             "Vervaldatum",
             invoice.DueDate?.ToString("dd-MM-yyyy", culture) ?? "-");
-        AddFactDetail(pdf, 368, y - 99, "Status", invoice.Status);
+        AddInvoiceDetail(pdf, 368, y - 99, "Status", invoice.Status);
 
         y -= 148;
         AddTableHeader(pdf, y);
@@ -386,7 +386,7 @@ public static class InvoicePdfExporter
             0.49m);
     }
 
-    private static void AddFactDetail(
+    private static void AddInvoiceDetail(
         SimplePdfDocument pdf,
         decimal x,
         decimal y,

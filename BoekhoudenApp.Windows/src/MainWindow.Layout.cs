@@ -333,7 +333,7 @@ public partial class MainWindow : Window
         for (var index = 0; index < 17; index++)
             menu.Items.Add(NavigationItem(MenuNavigate_Click, TabHeaders[index]));
         menu.Items.Add(NavigationItem(Refresh_Click, "Vernieuwen"));
-        for (var index = 17; index < 24; index++)
+        for (var index = 17; index < TabHeaders.Length; index++)
             menu.Items.Add(NavigationItem(MenuNavigate_Click, TabHeaders[index]));
         menu.Items.Add(NavigationItem(About_Click, "Over"));
 

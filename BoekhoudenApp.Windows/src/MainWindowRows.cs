@@ -33,7 +33,7 @@ public sealed record ControlCheckRow(
         "Back-up" => "Back-up maken",
         _ => string.Empty
     };
-};
+}
 
 public sealed record PaymentRow(
     string Status,
