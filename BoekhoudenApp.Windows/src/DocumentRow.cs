@@ -17,7 +17,7 @@ public sealed record DocumentRow(
         var link = document.LinkedId is null ? document.LinkedType : $"{document.LinkedType} #{document.LinkedId}";
         // Checked when the row is built, so the status reflects the disk at that moment and goes
         // stale after later file changes.
-        var exists = File.Exists(document.StoredPath) ? "OK" : "Ontbreekt";
-        return new DocumentRow(document.Id, document.DocumentDate.ToString("dd-MM-yyyy"), document.Title, link, exists, Path.GetFileName(document.StoredPath), document.Notes);
+        var status = File.Exists(document.StoredPath) ? "OK" : "Ontbreekt";
+        return new DocumentRow(document.Id, document.DocumentDate.ToString("dd-MM-yyyy"), document.Title, link, status, Path.GetFileName(document.StoredPath), document.Notes);
     }
 }

@@ -22,23 +22,23 @@ namespace BoekhoudenApp.Windows
             var (startDate, endDate, label) = ExportPeriodRange(year, period);
             var rows = new List<ClosingCheckRow>();
 
-            var openBankmutaties = _bankRows
+            var openBankMutations = _bankRows
                 .Where(row => IsInPeriod(row.Date, startDate, endDate))
                 .Where(row => row.Status == "Open")
                 .OrderBy(row => row.Date)
                 .ToList();
             rows.Add(new ClosingCheckRow(
-                openBankmutaties.Count == 0 ? "OK" : "Actie",
+                openBankMutations.Count == 0 ? "OK" : "Actie",
                 "Bank",
                 "Alle bankmutaties zijn verwerkt.",
-                openBankmutaties.Count == 0 ? "Geen open bankmutaties." : $"{openBankmutaties.Count} open bankmutaties.",
-                openBankmutaties.Count == 0 ? "Geen actie nodig." : "Verwerk of koppel open bankmutaties.",
+                openBankMutations.Count == 0 ? "Geen open bankmutaties." : $"{openBankMutations.Count} open bankmutaties.",
+                openBankMutations.Count == 0 ? "Geen actie nodig." : "Verwerk of koppel open bankmutaties.",
                 "Bankmutatie",
-                openBankmutaties.FirstOrDefault()?.Id));
+                openBankMutations.FirstOrDefault()?.Id));
 
             var expensesWithoutReceipt = _expenseRows
                 .Where(row => IsInPeriod(row.InvoiceDate, startDate, endDate))
-                .Where(row => !_documentRows.Any(document => document.LinkedType == "Uitgave" && document.LinkedId == row.Id))
+                .Where(row => !_documents.Any(document => document.LinkedType == "Uitgave" && document.LinkedId == row.Id))
                 .OrderBy(row => row.InvoiceDate)
                 .ToList();
             rows.Add(new ClosingCheckRow(
@@ -492,9 +492,9 @@ namespace BoekhoudenApp.Windows
                         return;
                     }
 
-                    if (row.TargetId is int expensePreviewId)
+                    if (row.TargetId is int expenseToLinkId)
                     {
-                        PrepareDocumentForLink("Uitgave", expensePreviewId);
+                        PrepareDocumentForLink("Uitgave", expenseToLinkId);
                         return;
                     }
 

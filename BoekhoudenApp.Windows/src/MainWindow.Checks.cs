@@ -141,9 +141,9 @@ public partial class MainWindow
         string.Join(" | ", Severities.Select(severity => $"{severities.Count(value => value == severity)} {severity}"));
 
     private IEnumerable<BookTransaction> ExpensesWithoutReceipt() =>
-        _expenses.Where(expense => !_documentRows.Any(document => document.LinkedType == "Uitgave" && document.LinkedId == expense.Id));
+        _expenses.Where(expense => !_documents.Any(document => document.LinkedType == "Uitgave" && document.LinkedId == expense.Id));
 
-    private IEnumerable<BookDocument> DocumentsWithoutFile() => _documentRows.Where(document => !File.Exists(document.StoredPath));
+    private IEnumerable<BookDocument> DocumentsWithoutFile() => _documents.Where(document => !File.Exists(document.StoredPath));
 
     /// <summary>
     /// Looks in the latest 1000 log entries, as the closing check does; FillBackupInfo read them

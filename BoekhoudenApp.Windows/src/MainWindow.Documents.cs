@@ -16,9 +16,9 @@ public partial class MainWindow
     private int? _documentFormId;
 
     private BookDocument? SelectedDocument() =>
-        DocumentGrid.SelectedItem is DocumentRow row ? _documentRows.FirstOrDefault(document => document.Id == row.Id) : null;
+        DocumentGrid.SelectedItem is DocumentRow row ? _documents.FirstOrDefault(document => document.Id == row.Id) : null;
 
-    private BookDocument? FormDocument() => _documentRows.FirstOrDefault(document => document.Id == _documentFormId);
+    private BookDocument? FormDocument() => _documents.FirstOrDefault(document => document.Id == _documentFormId);
 
     /// <summary>
     /// Shows the documents that pass DocumentFilter: one link type, the unlinked ones ("Geen"), those
@@ -29,10 +29,10 @@ public partial class MainWindow
         var filter = DocumentFilter.SelectedItem as string ?? DocumentFilters[0];
         IEnumerable<BookDocument> documents = filter switch
         {
-            "Alle documenten" => _documentRows,
-            "Niet gekoppeld" => _documentRows.Where(document => document.LinkedType == "Geen"),
+            "Alle documenten" => _documents,
+            "Niet gekoppeld" => _documents.Where(document => document.LinkedType == "Geen"),
             "Bestand ontbreekt" => DocumentsWithoutFile(),
-            _ => _documentRows.Where(document => document.LinkedType == filter)
+            _ => _documents.Where(document => document.LinkedType == filter)
         };
         DocumentGrid.ItemsSource = documents.Select(DocumentRow.From).ToList();
     }

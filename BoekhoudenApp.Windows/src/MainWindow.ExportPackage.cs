@@ -18,7 +18,7 @@ public partial class MainWindow
             .Where(invoice => invoice.Status is not ("Concept" or "Vervallen"))
             .Where(invoice => invoice.InvoiceDate.Date >= startDate && invoice.InvoiceDate.Date <= endDate)
             .ToList();
-        var documents = _documentRows
+        var documents = _documents
             .Where(document => document.DocumentDate.Date >= startDate && document.DocumentDate.Date <= endDate)
             .ToList();
         return (year, label, invoices, documents);

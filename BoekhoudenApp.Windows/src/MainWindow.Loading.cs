@@ -36,7 +36,7 @@ public partial class MainWindow
     private List<TransactionRow> _incomeRows = [];
     private List<TransactionRow> _expenseRows = [];
     private List<InvoiceRow> _invoiceRows = [];
-    private IReadOnlyList<BookDocument> _documentRows = [];
+    private IReadOnlyList<BookDocument> _documents = [];
     private IReadOnlyList<BankMutation> _bankMutations = [];
     private IReadOnlyList<BookTransaction> _incomes = [];
     private IReadOnlyList<BookTransaction> _expenses = [];
@@ -136,7 +136,7 @@ public partial class MainWindow
         _timeEntries = _repository.GetTimeEntries();
         _debtors = _repository.GetRelations(RelationType.Debtor);
         _creditors = _repository.GetRelations(RelationType.Creditor);
-        _documentRows = _repository.GetDocuments();
+        _documents = _repository.GetDocuments();
         _incomeRows = _incomes.Select(TransactionRow.From).ToList();
         _expenseRows = _expenses.Select(TransactionRow.From).ToList();
         _invoiceRows = _invoices.Select(InvoiceRow.From).ToList();

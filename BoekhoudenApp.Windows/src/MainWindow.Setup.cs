@@ -22,7 +22,7 @@ public partial class MainWindow
             SetupRow(_debtors.Count > 0, "Debiteuren", "Er is minstens een debiteur.", "Voeg je eerste klant toe.", "Tab", "Debiteuren"),
             SetupRow(_invoices.Count > 0, "Facturen", "Er is een eerste factuur.", "Maak je eerste factuur.", "Tab", "Facturen"),
             SetupRow(_bankMutations.Count > 0, "Bank", "Er zijn bankmutaties ingelezen.", "Importeer een CSV-bestand van de bank.", "Tab", "Bankmutaties"),
-            SetupRow(_documentRows.Any(document => document.LinkedType == "Uitgave"), "Bonnen", "Er is een bon aan een uitgave gekoppeld.", "Sla je eerste bon op bij een uitgave.", "Tab", "Documenten"),
+            SetupRow(_documents.Any(document => document.LinkedType == "Uitgave"), "Bonnen", "Er is een bon aan een uitgave gekoppeld.", "Sla je eerste bon op bij een uitgave.", "Tab", "Documenten"),
             SetupRow(HasBackup(), "Back-up", "Er is een volledige back-up gemaakt.", "Maak een back-up.", "Tab", "Back-up")
         };
 
